@@ -798,7 +798,7 @@ public sealed partial class FeatherModule : IFeatherRuntime, IProvideIDE, IDispo
 
         // The identifier path is read before the context is narrowed to the scope at the cursor.
         // The variable is then resolved within that scope and its parent and self contexts.
-        var identifierPath = DocumentUtility.GetIdentifierPathAtCursor(doc, cursorPos.Line, cursorPos.Column).path;
+        var identifierPath = DocumentUtility.GetIdentifierPathAtCursor(doc, cursorPos.Line, cursorPos.Column).Item1;
         ContextUtility.ResolveContextAtPosition(context, cursorPos.Line, cursorPos.Column,
             out context,
             out ResourceContext parentContext,

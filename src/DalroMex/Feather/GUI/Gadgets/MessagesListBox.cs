@@ -5,6 +5,7 @@ using System.Runtime.CompilerServices;
 using System.Text;
 using Core.CoreOS.Input;
 using DalroMex.Feather.Utility;
+using SolbeTec;
 using SolbeTec.Core.Utils;
 using SolbeTec.Graphics;
 using SolbeTec.GUI;

@@ -1,0 +1,3 @@
+moveSpeed = 4;
+hitPoints = 10;
+greeting = makeGreeting("player");

@@ -1,0 +1,6 @@
+x += moveSpeed;
+spawnEnemy(x, y);
+if (hitPoints <= 0)
+{
+    break;
+}

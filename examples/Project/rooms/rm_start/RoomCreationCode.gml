@@ -1,0 +1,2 @@
+var _total = addNumbers(1, 2);
+global.startTotal = _total;
