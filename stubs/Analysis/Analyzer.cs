@@ -426,7 +426,7 @@ internal sealed class Analyzer
                     i = WalkFunction(items, i, fn);
                     break;
                 case "enum":
-                    if (!(At(items, i + 2) is BlockExpression eb) || !roles.TryGetValue(eb, out var ec)) break;
+                    if (!(At(items, i + 2) is BlockExpression eb) || !roles.TryGetValue(eb, out var ec) || ec.Type != ContextType.Enum) break;
                     Ref(Tok(items[i + 1]), Lookup(top, ec.Name));
                     bool expect = true;
                     foreach (Expression x in eb.Body)
@@ -443,7 +443,7 @@ internal sealed class Analyzer
 
     private int WalkFunction(List<Expression> items, int i, ResourceContext fn)
     {
-        if (!fnAt.TryGetValue(Tok(items[i]), out var f)) return i;
+        if (!fnAt.TryGetValue(Tok(items[i]), out var f) || i + 1 >= items.Count) return i;
         int j = i + 1;
         if (items[j] is CallExpression c)
         {

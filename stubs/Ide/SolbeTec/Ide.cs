@@ -52,10 +52,10 @@ namespace SolbeTec
 
         public object[] Params { get; set; }
 
-        /// <summary>The stand-in keeps no dock state: the restored window is just shown and focused.</summary>
+        /// <summary>Docks the window again where the saved layout in Params had it.</summary>
         public void RestoreDockState(Window window)
         {
-            WindowManager.SetFocus(window);
+            WindowManager.RestoreDockState(window, Params != null && Params.Length > 0 ? Params[0] as System.Xml.XmlNode : null);
         }
     }
 

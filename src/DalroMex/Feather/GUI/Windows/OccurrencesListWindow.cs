@@ -55,7 +55,7 @@ namespace DalroMex.Feather.GUI.Windows
                     result.name = ((SolbeTec.Resources.ResourceBase)gmObject).name + "-" + name2;
                     result.script = e.adapter<GMEventAdapter>().GetCodePath(default);
                 }
-                else if (resource.parent is GMTimeline gmTimeline) // timeline event
+                else if ((resource.parent as GMTimeline ?? resource.parent?.parent as GMTimeline) is GMTimeline gmTimeline) // timeline event
                 {
                     GMEvent e = (GMEvent)resource;
                     result.type = ResultType.timelineMoment;

@@ -1,0 +1,2 @@
+hp = 10;
+show_debug_message(greet("a"));

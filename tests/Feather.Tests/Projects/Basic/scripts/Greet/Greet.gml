@@ -1,0 +1,4 @@
+function greet(_name)
+{
+    return "Hello " + _name;
+}
