@@ -76,6 +76,9 @@ internal sealed class Analyzer
         foreach (var g in returns.GroupBy(r => r.Fn))
             if (!M(g.Key).IsConstructor)
                 M(g.Key).ReturnType = new GmlCompositeType(g.Select(r => Infer(r.Items, r.At)).GroupBy(x => x.ToString()).Select(x => x.First()));
+        foreach (ResourceContext f in fnAt.Values)
+            if (!f.Meta.IsConstructor && !f.Meta.Documentation.ReturnType.Type.IsOnly(eGmlType.Any))
+                f.Meta.ReturnType = f.Meta.Documentation.ReturnType.Type;
         if (top.Self == top) topMeta.InstanceVariables = selfDecls;
         top.Meta = topMeta;
         top.Tree = t;
@@ -256,7 +259,9 @@ internal sealed class Analyzer
             Token pn = p.Select(Tok).FirstOrDefault(x => x?.Type == TokenType.Identifier);
             if (pn == null) continue;
             int eq = p.FindIndex(x => Is(x, "="));
-            var type = new GmlCompositeType(new[] { eq < 0 ? new GmlType(eGmlType.Any) : Infer(p, eq + 1) });
+            GmlCompositeType docType = m.Documentation.Parameters.FirstOrDefault(d => d.Name == pn.Text)?.Type;
+            var type = eq < 0 && docType != null && !docType.IsOnly(eGmlType.Any) ? docType
+                : new GmlCompositeType(new[] { eq < 0 ? new GmlType(eGmlType.Any) : Infer(p, eq + 1) });
             Add(m.Locals, new GmlVariable(pn.Text, type.Types.First(), f, VariableKind.Parameter, pn));
             m.parameters.Add(new ContextMetadata.NamedParameter
             {
@@ -353,7 +358,8 @@ internal sealed class Analyzer
             "true" or "false" => new GmlType(eGmlType.Bool),
             "undefined" => new GmlType(eGmlType.Undefined),
             "function" => new GmlType(eGmlType.Callable, null, fnAt.GetValueOrDefault(t)),
-            _ => LanguageSpec.Spec.TryGetConstant(t.Text, out var k) ? k.ToRuntimeType() : new GmlType(eGmlType.Any)
+            _ => LanguageSpec.Spec.TryGetConstant(t.Text, out var k) ? k.ToRuntimeType()
+                : LanguageSpec.Spec.TryGetVariable(t.Text, out var bv) ? bv.Type : new GmlType(eGmlType.Any)
         };
     }
 
@@ -540,7 +546,7 @@ internal sealed class Analyzer
             string name = v.Identifier, rec = Recommend(name, rule);
             bool blocked = db.IsNameBlocked(name);
             if (rec == name && !blocked) continue;
-            if (rec == name) rec += "_";
+            if (rec == name) rec += "1";
             if (msgs.Report("GM2017", v.Declaration, null, top.Name, rec) == null) continue;
             Token d = v.Declaration;
             fixes.Add(new QuickFixAction

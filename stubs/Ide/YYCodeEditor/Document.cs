@@ -144,7 +144,8 @@ namespace YYCodeEditor
             SetCursor(CursorPos.Line, CursorPos.Column, CurrentCommand);
         }
 
-        public void GotoPositionInEditor(string text, int line, int col) => SetCursor(line, col);
+        /// <summary>Goes to the text found at line and col as if selecting it: the cursor ends after it.</summary>
+        public void GotoPositionInEditor(string text, int line, int col) => SetCursor(line, col + (text?.Length ?? 0));
 
         public void SetCursor(int line, int col) => SetCursor(line, col, eCommand.CursorMove);
 

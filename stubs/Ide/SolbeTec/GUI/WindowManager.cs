@@ -310,13 +310,15 @@ namespace SolbeTec.GUI
             MouseY = g.AbsoluteContentRect.y + y;
         }
 
-        /// <summary>Moves the mouse to (x, y) in g's content area: OnLeave of the gadget left, then OnMouseMove and OnMouseOver.</summary>
+        /// <summary>Moves the mouse to (x, y) in g's content area: OnLeave of the gadget left (its tooltips hide), then OnMouseMove and OnMouseOver.</summary>
         public void MouseMove(GUIBase g, float x, float y, eMouseButtons buttons = eMouseButtons.None)
         {
             SetMouse(g, x, y);
             if (hovered != g)
             {
                 hovered?.MouseLeave(x, y);
+                foreach (ToolTip t in Windows.OfType<ToolTip>())
+                    Hide(t);
                 hovered = g;
                 g.MouseEnter(x, y);
             }

@@ -72,6 +72,7 @@ namespace SolbeTec.Host
                 Output.WriteLine($"[search output panel: {StudioConsole.GetEntries(eOutputStream.search).Count} entries]"));
             Command.add("open_prefs_tree", args =>
                 Output.WriteLine($"[preferences opened at {args.FirstOrDefault()} = {PreferencesManager.Get<string>(args.FirstOrDefault() as string)}]"));
+            Command.add("show_diagnostics", _ => Output.WriteLine("[diagnostics panel of the second code editor shown]"));
 
             Type[] types = assembly.GetTypes().Where(t => t.IsClass && !t.IsAbstract).ToArray();
             foreach (Type t in types.Where(typeof(IGutterPlugin).IsAssignableFrom))

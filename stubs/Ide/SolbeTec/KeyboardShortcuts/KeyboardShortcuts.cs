@@ -75,14 +75,22 @@ namespace SolbeTec.KeyboardShortcuts
                 return Shortcuts.Remove(shortcut);
         }
 
-        /// <summary>Runs the last registered shortcut of that hotkey; false when none is bound.</summary>
+        /// <summary>Runs the last registered shortcut of that hotkey (a gadget's only while the focus is in it); false when none is bound.</summary>
         public static bool Press(string hotkeyName)
         {
             Shortcut found;
             lock (Shortcuts)
-                found = Shortcuts.FindLast(s => s.Hotkey.Name == hotkeyName);
+                found = Shortcuts.FindLast(s => s.Hotkey.Name == hotkeyName && (s is not GadgetShortcut g || HasFocus(g.Gadget)));
             found?.Action();
             return found != null;
+        }
+
+        private static bool HasFocus(GUIBase gadget)
+        {
+            for (GUIBase g = WindowManager.Instance.ActiveGadget; g != null; g = g.parent)
+                if (g == gadget)
+                    return true;
+            return false;
         }
     }
 }

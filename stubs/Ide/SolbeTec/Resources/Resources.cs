@@ -277,6 +277,7 @@ namespace SolbeTec.Resources
             Command.execute("open_" + kind + "_editor", new List<ResourceBase> { r }, new Result { resource = r });
         }
 
-        public static string GetResourceIcon(ResourceBase r) => YoYoPath.Combine("${current_skin}", "Images", "Resources", r.resourceType + ".png");
+        /// <summary>The resource kind's icon in the IDE's icon font ("icon:GMScript").</summary>
+        public static string GetResourceIcon(ResourceBase r) => "icon:" + r.resourceType;
     }
 }

@@ -66,10 +66,10 @@ namespace DalroMex.Feather.GUI.Gadgets
         public void GotoPrevious()
         {
             // Stepping back from the first result wraps to the last one. With 4 results, index 0
-            // becomes 3.
-            if (--index < 0)
+            // becomes 4, which the label shows as 4 of 4.
+            if (--index < 1)
             {
-                index = searchResults.Count - 1;
+                index = searchResults.Count;
             }
 
             DocumentUtility.GoToToken(searchResults[index % searchResults.Count]);

@@ -119,7 +119,7 @@ namespace SolbeTec.GUI.Gadgets
 
         public Label(string text) : this() => caption = text;
 
-        /// <summary>The text; with LocalisationArguments it is a format string ({0}, {1}...).</summary>
+        /// <summary>The text; with LocalisationArguments it is a format string ({0}, {1}...) or the key of one in Language.</summary>
         public string Caption { get => caption; set { caption = value; DirtyLayout(); } }
         public string[] LocalisationArguments { get; set; }
         public bool FontBold { get; set; }
@@ -127,7 +127,7 @@ namespace SolbeTec.GUI.Gadgets
         public string FontStyleName { get; set; }
         public float FontSize { get; set; } = FontTTF.Height;
 
-        public string Text => LocalisationArguments == null ? caption : string.Format(caption ?? "", LocalisationArguments);
+        public string Text => LocalisationArguments == null ? caption : Language.GetString(caption ?? "", LocalisationArguments);
         private string[] Lines => (Text ?? "").Split('\n');
 
         public override string DisplayText => Text;
@@ -333,6 +333,14 @@ namespace SolbeTec.GUI.Gadgets
 
     public class TableListBox : ScrollPanel
     {
+        /// <summary>A double-click on the list goes to the row under the mouse.</summary>
+        public TableListBox()
+        {
+            OnMouseLeftDoubleClick.DoEveryTime((x, y, b) => Children.FirstOrDefault(r =>
+                r.AbsoluteContentRect.y - AbsoluteContentRect.y <= y && y < r.AbsoluteContentRect.y - AbsoluteContentRect.y + r.AbsoluteContentRect.h)
+                ?.OnMouseLeftDoubleClick.Fire(h => h(x, y, b)));
+        }
+
         /// <summary>Adds a row (a one-row Grid with these columns and cells) and returns it.</summary>
         public GUIBase AddRow(GUIBase[] cells, GridLayout[] columns)
         {

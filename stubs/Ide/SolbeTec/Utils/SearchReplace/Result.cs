@@ -16,6 +16,6 @@ namespace SolbeTec.Utils.SearchReplace
         public int lineNum;
         public int charNum;
 
-        public override string ToString() => $"{script}({lineNum + 1},{charNum}): {name}: {context}";
+        public override string ToString() => $"{script}({lineNum + 1},{charNum}): {type} {name}: {context}";
     }
 }

@@ -1,0 +1,2 @@
+spawnThing(x);
+break;

@@ -1,0 +1,2 @@
+target = obj_hero;
+obj_hero.hp = global.level;
