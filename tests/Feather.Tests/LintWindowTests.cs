@@ -118,6 +118,14 @@ public class LintWindowTests
     }
 
     [Fact]
+    public void SelectAllAndCopyHotkeysWorkAgainAfterTheWindowIsReopened()
+    {
+        fx.Open("LintWin");
+        Assert.Contains("clipboard: 4", fx.Run("pref cloud.Feather Settings.Enabled false", "pref cloud.Feather Settings.Enabled true",
+            "row MessagesListBox 1", "hotkey Select All", "hotkey Copy", "print clipboard"));
+    }
+
+    [Fact]
     public void ContextMenuCopiesAndSelectsAllAndOffersMessageEntriesForOneRow()
     {
         fx.Open("LintWin");

@@ -116,7 +116,7 @@ namespace DalroMex.Feather.GUI.Windows
                 
                 // The returned array may be null when the intellisense feature is off;
                 // RemoveShortcuts accepts null.
-                m_shortcuts = AddShortcuts();
+                m_shortcuts ??= AddShortcuts();
 
                 // create the window
                 if (window == null)
@@ -336,6 +336,7 @@ namespace DalroMex.Feather.GUI.Windows
 
                 // register for a save call in case we close the project
                 ProjectLayout.RegisterForSave(window, FeatherModule.Instance, SaveLayout, "feather_lint_messages_initialized");
+                m_shortcuts ??= AddShortcuts();
             }
 
             // Runs on every call, including when an existing window is only brought into focus.
