@@ -58,6 +58,9 @@ namespace SolbeTec.Host
             if (line.Trim().Length == 0 || line.StartsWith("#"))
                 return;
             output.WriteLine("> " + line);
+            // Input waits while the plug-in blocks it (a rewrite in progress).
+            while (IDE.IsInputBlocked)
+                host.Step();
             int sp = line.IndexOf(' ');
             string cmd = sp < 0 ? line : line.Substring(0, sp), raw = sp < 0 ? "" : line.Substring(sp + 1);
             try
