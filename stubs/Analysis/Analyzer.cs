@@ -86,7 +86,6 @@ internal sealed class Analyzer
         top.GlobalDecls = globalDecls;
         top.ProjectDecls = projectDecls;
         top.MacroDecls = macros;
-        top.Exports = new HashSet<string>(selfDecls.Keys.Concat(globalDecls.Keys).Concat(projectDecls.Keys));
     }
 
     public void Resolve()
@@ -123,7 +122,7 @@ internal sealed class Analyzer
             switch (e)
             {
                 case MacroExpression mac:
-                    macros.Add(new GmlMacro { Name = mac.Name.Text, NameToken = mac.Name, BodyTokens = Tokens(mac.Body), Context = top });
+                    macros.Add(new GmlMacro { Name = mac.Name.Text, BodyTokens = Tokens(mac.Body) });
                     Add(projectDecls, new GmlVariable(mac.Name.Text, null, project.Global, VariableKind.Macro, mac.Name));
                     continue;
                 case BlockExpression b when Brace(b):
@@ -388,7 +387,7 @@ internal sealed class Analyzer
             switch (e)
             {
                 case MacroExpression mac:
-                    Ref(mac.Name, Lookup(top, mac.Name.Text));
+                    Ref(mac.Name, top.Lookup(mac.Name.Text));
                     Walk(mac.Body, top, 0, 0, Mode.Expression, null);
                     continue;
                 case CallExpression c:
@@ -433,7 +432,7 @@ internal sealed class Analyzer
                     break;
                 case "enum":
                     if (!(At(items, i + 2) is BlockExpression eb) || !roles.TryGetValue(eb, out var ec) || ec.Type != ContextType.Enum) break;
-                    Ref(Tok(items[i + 1]), Lookup(top, ec.Name));
+                    Ref(Tok(items[i + 1]), top.Lookup(ec.Name));
                     bool expect = true;
                     foreach (Expression x in eb.Body)
                     {
@@ -453,7 +452,7 @@ internal sealed class Analyzer
         int j = i + 1;
         if (items[j] is CallExpression c)
         {
-            Ref(c.FunctionToken, Lookup(fn, c.FunctionToken.Text));
+            Ref(c.FunctionToken, fn.Lookup(c.FunctionToken.Text));
             foreach (Expression a in c.Arguments) Walk(Items(a), f, 0, 0, Mode.Expression, null);
         }
         else Walk(((BlockExpression)items[j]).Body, f, 0, 0, Mode.Expression, null);
@@ -476,7 +475,7 @@ internal sealed class Analyzer
         GmlVariable v = null;
         Token start = tok;
         int depth = member ? 1 : 0;
-        if (!member) v = Lookup(fn, tok.Text);
+        if (!member) v = fn.Lookup(tok.Text);
         else if (i >= 2 && chains.TryGetValue(items[i - 2], out var left))
         {
             v = left.Var?.Member(tok.Text);
@@ -489,15 +488,10 @@ internal sealed class Analyzer
         if (call && !member && v == null && msgs.Report("GM1021", tok, null, top.Name, tok.Text) != null)
         {
             string name = tok.Text;
-            fixes.Add(new QuickFixAction
+            Fix(tok, "20_create", $"Create script '{name}'", () =>
             {
-                Line = tok.Line - 1, ColumnStart = tok.Column - 1, ColumnEnd = tok.Column - 1 + name.Length, Group = "20_create",
-                Description = $"Create script '{name}'",
-                Action = () =>
-                {
-                    FeatherRuntime.Runtime?.HACK_CreateAsset("GMScript", name);
-                    FeatherRuntime.Runtime?.ParseProject(true);
-                }
+                FeatherRuntime.Runtime?.HACK_CreateAsset("GMScript", name);
+                FeatherRuntime.Runtime?.ParseProject(true);
             });
         }
         if (depth > (FeatherRuntime.Settings?.MaxDereferenceCount ?? int.MaxValue) && !Is(At(items, i + 1), "."))
@@ -507,20 +501,6 @@ internal sealed class Analyzer
     private void Ref(Token t, GmlVariable v)
     {
         if (t != null && v != null) refs.Add((t, v));
-    }
-
-    internal static GmlVariable Lookup(ResourceContext fn, string name)
-    {
-        FeatherProject p = fn.Project;
-        switch (name)
-        {
-            case "self": return new GmlVariable(name, new GmlType(eGmlType.Struct, null, fn.Self), fn, VariableKind.BuiltIn, null, "self");
-            case "global": return new GmlVariable(name, new GmlType(eGmlType.Struct, null, p.Global), p.Global, VariableKind.BuiltIn, null, "builtin");
-            case "other": return new GmlVariable(name, GmlType.Instance, fn, VariableKind.BuiltIn, null, "builtin");
-        }
-        if (fn.Meta.Locals.TryGetValue(name, out var v) || fn.Meta.InstanceVariables.TryGetValue(name, out v) || fn.Self.Meta.InstanceVariables.TryGetValue(name, out v) || p.Symbols.TryGetValue(name, out v))
-            return v;
-        return p.Builtin(name);
     }
 
     /// <summary>GM2017: declared names that break their naming rule or stand on the blocklist.</summary>
@@ -547,16 +527,16 @@ internal sealed class Analyzer
             bool blocked = db.IsNameBlocked(name);
             if (rec == name && !blocked) continue;
             if (rec == name) rec += "1";
-            if (msgs.Report("GM2017", v.Declaration, null, top.Name, rec) == null) continue;
-            Token d = v.Declaration;
-            fixes.Add(new QuickFixAction
-            {
-                Line = d.Line - 1, ColumnStart = d.Column - 1, ColumnEnd = d.Column - 1 + name.Length, Group = "10_naming",
-                Description = $"Rename to '{rec}'",
-                Action = () => FeatherRuntime.Rewriter?.ApplyToAll(new RenameIdentifierRewriter(v, rec))
-            });
+            if (msgs.Report("GM2017", v.Declaration, null, top.Name, rec) != null)
+                Fix(v.Declaration, "10_naming", $"Rename to '{rec}'", () => FeatherRuntime.Rewriter?.ApplyToAll(new RenameIdentifierRewriter(v, rec)));
         }
     }
+
+    /// <summary>Offers a fix over the token's text.</summary>
+    private void Fix(Token t, string group, string description, System.Action action) => fixes.Add(new QuickFixAction
+    {
+        Line = t.Line - 1, ColumnStart = t.Column - 1, ColumnEnd = t.Column - 1 + t.Text.Length, Group = group, Description = description, Action = action
+    });
 
     /// <summary>The name in the rule's style with its prefix ("max_hp" in lower camel case gives "maxHp").</summary>
     internal static string Recommend(string name, NamingRule rule)
@@ -629,7 +609,7 @@ internal sealed class Analyzer
     private static List<Token> Tokens(IEnumerable<Expression> l)
     {
         var r = new List<Token>();
-        foreach (Expression x in l) x.Collect(r);
+        Expression.Collect(l, r);
         return r;
     }
 

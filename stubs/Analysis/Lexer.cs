@@ -24,8 +24,6 @@ public sealed class Token
     public ResourceBase Resource { get; set; }
     public Token MacroReference { get; set; }
     internal bool InMacro;
-
-    public override string ToString() => Text;
 }
 
 public class Tokenizer : IEnumerable<Token>

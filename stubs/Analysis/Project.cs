@@ -16,7 +16,6 @@ namespace DalroMex.Feather;
 
 public class FeatherProject
 {
-    internal static readonly object GlobalKey = "global";
     internal readonly object parseLock = new object();
     private Dictionary<ResourceBase, ResourceContext> objects = new();
     private volatile bool closed;
@@ -25,7 +24,7 @@ public class FeatherProject
     {
         Contexts = new ResourceContextCollection(this);
         Dependencies = new ContextDependencies(this);
-        Global = new ResourceContext(this, ContextType.Global, "global", null, null, GlobalKey);
+        Global = new ResourceContext(this, ContextType.Global, "global", null, null, "global");
     }
 
     public ResourceContextCollection Contexts { get; }
@@ -181,16 +180,6 @@ public class FeatherProject
             Symbols = symbols;
         }
     }
-
-    /// <summary>The built-in function, constant or variable of that name as a variable, or null.</summary>
-    internal GmlVariable Builtin(string name)
-    {
-        LanguageSpec spec = LanguageSpec.Spec;
-        GmlType type = spec.TryGetFunction(name, out var f) ? new GmlType(eGmlType.Callable, f.Name)
-            : spec.TryGetConstant(name, out var c) ? c.ToRuntimeType()
-            : spec.TryGetVariable(name, out var v) ? v.Type : null;
-        return type == null ? null : new GmlVariable(name, type, Global, VariableKind.BuiltIn, null, "builtin");
-    }
 }
 
 public class ResourceContextCollection : IEnumerable<ResourceContext>
@@ -234,7 +223,7 @@ public class ContextDependencies
     public IReadOnlyList<ResourceContext> ResolveDependencyOrderFor(ResourceContext context)
     {
         ResourceContext top = context.Top ?? context;
-        var names = new HashSet<string>(top.Exports);
+        var names = new HashSet<string>(top.SelfDecls.Keys.Concat(top.GlobalDecls.Keys).Concat(top.ProjectDecls.Keys));
         try
         {
             string text = DocumentHandler.ResolveFor(top.Container)?.GetContents();
@@ -293,7 +282,6 @@ public class ResourceContext
     internal IReadOnlyDictionary<string, GmlVariable> GlobalDecls { get; set; } = new Dictionary<string, GmlVariable>();
     internal IReadOnlyDictionary<string, GmlVariable> ProjectDecls { get; set; } = new Dictionary<string, GmlVariable>();
     internal IReadOnlyList<GmlMacro> MacroDecls { get; set; } = new List<GmlMacro>();
-    internal HashSet<string> Exports { get; set; } = None;
     internal HashSet<string> ExternalNames { get; set; } = None;
 
     /// <summary>Re-reads this context's code and analyses it again (a function's parse is its script's).</summary>
@@ -353,8 +341,22 @@ public class ResourceContext
 
     private bool Contains(int l, int c) => Start != null && End != null && (l > Start.Line || l == Start.Line && c >= Start.Column) && (l < End.Line || l == End.Line && c <= End.Column);
 
-    /// <summary>What a name means here: a local or parameter, a static or instance variable, a project symbol or a built-in (null if none).</summary>
-    public GmlVariable Lookup(string name) => Analyzer.Lookup(this, name);
+    /// <summary>The names visible here, innermost scope first (built-ins aside).</summary>
+    internal IReadOnlyDictionary<string, GmlVariable>[] Visible => new IReadOnlyDictionary<string, GmlVariable>[] { Meta.Locals, Meta.InstanceVariables, Self.Meta.InstanceVariables, Project.Symbols };
+
+    /// <summary>What a name means here: "self", "global", "other", a visible name or a built-in (null if none).</summary>
+    public GmlVariable Lookup(string name)
+    {
+        switch (name)
+        {
+            case "self": return new GmlVariable(name, new GmlType(eGmlType.Struct, null, Self), this, VariableKind.BuiltIn, null, "self");
+            case "global": return new GmlVariable(name, new GmlType(eGmlType.Struct, null, Project.Global), Project.Global, VariableKind.BuiltIn, null, "builtin");
+            case "other": return new GmlVariable(name, GmlType.Instance, this, VariableKind.BuiltIn, null, "builtin");
+        }
+        foreach (var d in Visible)
+            if (d.TryGetValue(name, out var v)) return v;
+        return LanguageSpec.Spec.TypeOf(name) is GmlType t ? new GmlVariable(name, t, Project.Global, VariableKind.BuiltIn, null, "builtin") : null;
+    }
 
     /// <summary>Resolves a dotted path ("a", "obj.x", "global.y", "E.member", "self.z") from here.</summary>
     public GmlVariable ResolvePath(string path)
@@ -364,8 +366,6 @@ public class ResourceContext
         for (int i = 1; i < parts.Length && v != null; i++) v = v.Member(parts[i]);
         return v;
     }
-
-    public override string ToString() => Name;
 }
 
 public class ContextMetadata
@@ -491,9 +491,7 @@ public class JsDocType
 public class GmlMacro
 {
     public string Name { get; internal set; }
-    public Token NameToken { get; internal set; }
     public IReadOnlyList<Token> BodyTokens { get; internal set; }
-    public ResourceContext Context { get; internal set; }
 }
 
 /// <summary>A function of an extension (the stand-in project has none).</summary>

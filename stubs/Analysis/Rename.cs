@@ -34,9 +34,7 @@ public class RenameIdentifierRewriter : RewriteVisitor
 
     public static bool IsIdentifierRenameable(string identifier, ResourceContext context)
     {
-        LanguageSpec spec = LanguageSpec.Spec;
         return !string.IsNullOrEmpty(identifier) && !Tokenizer.Keywords.Contains(identifier)
-            && identifier is not ("self" or "other" or "global" or "all" or "noone")
-            && !spec.TryGetFunction(identifier, out _) && !spec.TryGetConstant(identifier, out _) && !spec.TryGetVariable(identifier, out _);
+            && identifier is not ("self" or "other" or "global" or "all" or "noone") && LanguageSpec.Spec.TypeOf(identifier) == null;
     }
 }

@@ -18,7 +18,6 @@ public interface IFeatherRuntime
     bool IsEnabled { get; }
     IFeatherRewriteEngine Rewriter { get; }
     void ParseProject(bool mandatory);
-    void ParseContext(ResourceContext context);
     void SetAnalysisProgress(float progress, string title);
     void HACK_CreateAsset(string assetType, string name);
     void HACK_MessageHighlighter_ResetCursorTracking(ResourceContext context);
@@ -34,8 +33,6 @@ public interface IFeatherSettings
 public interface IFeatherRewriteEngine
 {
     void ApplyToAll(RewriteVisitor visitor, bool notifyUser = true);
-    bool ApplyTo(ResourceContext context, RewriteVisitor visitor, bool notifyUser = true, bool reparse = true);
-    object GenerateWorkspaceEdit(RewriteVisitor visitor, bool notifyUser = true);
 }
 
 public static class FeatherRuntime
@@ -95,17 +92,13 @@ public class LintMessage
     public string ResourceName { get; set; }
     public Token StartToken { get; set; }
     public Token EndToken { get; set; }
-
-    public override string ToString() => $"{Code} {Type} {StartToken?.Line}:{StartToken?.Column} {Content}";
 }
 
 public class LintMessageCollection : IEnumerable<LintMessage>
 {
     private List<LintMessage> list = new();
 
-    public LintMessageCollection(FeatherProject project) { Project = project; }
-
-    public FeatherProject Project { get; }
+    public LintMessageCollection(FeatherProject project) { }
 
     public int Count => list.Count;
 

@@ -114,6 +114,10 @@ public class LanguageSpec
     public bool TryGetConstant(string name, out GMLSpecConstant c) => Find(constants, name, out c);
     public bool TryGetVariable(string name, out GMLSpecVariable v) => Find(variables, name, out v);
 
+    /// <summary>The type of the built-in function, constant or variable of that name, or null.</summary>
+    internal GmlType TypeOf(string name) => TryGetFunction(name, out var f) ? new GmlType(eGmlType.Callable, f.Name)
+        : TryGetConstant(name, out var c) ? c.ToRuntimeType() : TryGetVariable(name, out var v) ? v.Type : null;
+
     /// <summary>Built-in variables are visible in every context.</summary>
     public bool IsVariableVisibleIn(string name, ResourceContext context, ResourceContext self) => TryGetVariable(name, out _);
 
@@ -130,8 +134,6 @@ public class FeatherCompletionItem
     public string Name { get; set; }
     public FeatherCompletionItemKind Kind { get; set; }
     public GmlType Type { get; set; }
-
-    public override string ToString() => Kind + " " + Name;
 }
 
 /// <summary>Completions at a position: the names visible there (or the fields after "path."), remembered choices first.</summary>
@@ -163,9 +165,7 @@ public class CodeCompletionDriver
         }
         else
         {
-            foreach (var d in new[] { scope.Meta.Locals, scope.Meta.InstanceVariables, scope.Self.Meta.InstanceVariables })
-                items.AddRange(d.Values.Select(Item));
-            items.AddRange(ctx.Project.Symbols.Values.Select(Item));
+            items.AddRange(scope.Visible.SelectMany(d => d.Values).Select(Item));
             items.AddRange(Builtins());
         }
         lock (chosen)

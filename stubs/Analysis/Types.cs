@@ -64,8 +64,6 @@ public class GmlCompositeType
     public IEnumerable<GmlType> Types => types;
 
     public bool IsOnly(eGmlType type) => types.Count > 0 && types.All(t => t.Type == type);
-
-    public override string ToString() => string.Join(" OR ", types);
 }
 
 /// <summary>A declared name. Two variables are equal when they have the same name in the same scope (kept across re-parses).</summary>

@@ -17,9 +17,7 @@ public interface IExpressionVisitor<T>
 /// <summary>Walks a context's tree; each Visit goes on into the children.</summary>
 public abstract class ContextualVisitor : IExpressionVisitor<int>
 {
-    protected ContextualVisitor(ResourceContext context) { Context = context; }
-
-    public ResourceContext Context { get; }
+    protected ContextualVisitor(ResourceContext context) { }
 
     private int All(IEnumerable<Expression> list)
     {

@@ -24,8 +24,6 @@ namespace SolbeTec.Events
             }
         }
 
-        public int Count { get { lock (handlers) return handlers.Count; } }
-
         /// <summary>Calls each handler on a copy of the list, so a handler may add or remove handlers.</summary>
         public void Fire(Action<D> invoke)
         {

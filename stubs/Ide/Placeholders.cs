@@ -6,3 +6,6 @@ namespace SolbeTec.Core.AssetLoader { internal static class Placeholder { } }
 namespace SolbeTec.GUI.GUIObjects { internal static class Placeholder { } }
 namespace SolbeTec.GUI.Gadgets.Slider { internal static class Placeholder { } }
 namespace SolbeTec.ContextManager { internal static class Placeholder { } }
+namespace CoreResources.Logic { internal static class Placeholder { } }
+namespace CorePlugins.Logic { internal static class Placeholder { } }
+namespace YYCodeEditor.Models { internal static class Placeholder { } }

@@ -46,20 +46,6 @@ namespace CorePlugins.Attributes
     [AttributeUsage(AttributeTargets.Class)]
     public class ModuleAttribute : Attribute
     {
-        public ModuleAttribute(string name, string description)
-        {
-            Name = name;
-            Description = description;
-        }
-
-        public string Name { get; }
-
-        public string Description { get; }
+        public ModuleAttribute(string name, string description) { }
     }
-}
-
-namespace CorePlugins.Logic
-{
-    /// <summary>The IDE's plug-in logic namespace; nothing of it is used here.</summary>
-    public static class PluginLogic { }
 }

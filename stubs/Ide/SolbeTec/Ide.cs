@@ -26,7 +26,7 @@ namespace SolbeTec
 
         public static bool IsInputBlocked => Volatile.Read(ref inputBlocks) > 0;
 
-        public static global::SolbeTec.Graphics.FontTTF Font { get; set; } = new global::SolbeTec.Graphics.FontTTF();
+        public static Graphics.FontTTF Font => Graphics.FontTTF.Default;
 
         public static bool IsFeatureEnabled(string flag, bool defaultValue = false)
         {
@@ -39,9 +39,7 @@ namespace SolbeTec
 
         public sealed class UserInfo
         {
-            public List<string> Platforms = new List<string> { "Windows", "macOS", "Linux" };
-
-            public List<string> GetAllRunnablePlatforms() => new List<string>(Platforms);
+            public List<string> GetAllRunnablePlatforms() => new List<string> { "Windows", "macOS", "Linux" };
         }
     }
 

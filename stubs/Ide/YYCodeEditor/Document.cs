@@ -244,9 +244,3 @@ namespace YYCodeEditor.Text
         public int Column;
     }
 }
-
-namespace YYCodeEditor.Models
-{
-    /// <summary>Placeholder: the plug-in imports this namespace without using a type from it.</summary>
-    public static class EditorModels { }
-}

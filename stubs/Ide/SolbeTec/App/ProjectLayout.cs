@@ -13,13 +13,13 @@ namespace SolbeTec.App
     /// </summary>
     public static class ProjectLayout
     {
-        private static readonly Dictionary<string, (GUIBase Window, object Module, Action<XmlDocument, XmlElement> Save)> entries =
-            new Dictionary<string, (GUIBase, object, Action<XmlDocument, XmlElement>)>();
+        private static readonly Dictionary<string, (GUIBase Window, Action<XmlDocument, XmlElement> Save)> entries =
+            new Dictionary<string, (GUIBase, Action<XmlDocument, XmlElement>)>();
 
         public static void RegisterForSave(GUIBase w, object module, Action<XmlDocument, XmlElement> save, string name)
         {
             lock (entries)
-                entries[name] = (w, module, save);
+                entries[name] = (w, save);
             w.OnDestroyed.DoOnce(_ =>
             {
                 lock (entries)

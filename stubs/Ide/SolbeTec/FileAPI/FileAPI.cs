@@ -23,12 +23,7 @@ namespace SolbeTec.FileAPI
     {
         private readonly Dictionary<string, string> files = new Dictionary<string, string>();
 
-        public SourceControlAction(string name, object owner)
-        {
-            Name = name;
-        }
-
-        public string Name { get; }
+        public SourceControlAction(string name, object owner) { }
 
         public void SaveTextFile(string path, string contents)
         {

@@ -2,7 +2,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Text;
 using System.Xml;
 using Core.CoreOS.Input;
 using Core.CoreOS.System;
@@ -257,7 +256,7 @@ namespace SolbeTec.GUI
 
         public DesktopDetails GetDesktopDetails() => desktop;
 
-        #region Host: frame loop, input, printing
+        #region Host: frame loop, input
 
         /// <summary>One frame: OnPreProcess, layout of shown gadgets (OnLayoutUpdate when dirty or moved), OnPostLayout, rendering.</summary>
         public void RunFrame(TimeSpan dt)
@@ -349,21 +348,6 @@ namespace SolbeTec.GUI
         {
             SetMouse(g, x, y);
             g.OnMouseLeftDoubleClick.Fire(h => h(x, y, eMouseButtons.Left));
-        }
-
-        /// <summary>The gadget tree under root, one gadget a line, indented; the focused gadget is marked with '*'.</summary>
-        public string PrintTree(GUIBase root)
-        {
-            var sb = new StringBuilder();
-            GUIBase focus = ActiveGadget;
-            void Walk(GUIBase g, int depth)
-            {
-                sb.Append(' ', depth * 2).Append(g == focus ? "* " : "").AppendLine(g.Describe());
-                foreach (GUIBase c in g.Children.ToList())
-                    Walk(c, depth + 1);
-            }
-            Walk(root, 0);
-            return sb.ToString();
         }
 
         #endregion

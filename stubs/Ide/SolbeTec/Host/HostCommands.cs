@@ -197,7 +197,7 @@ namespace SolbeTec.Host
                 sub = Part(r, a[1]) ?? throw new ArgumentException($"{a[0]} has no {a[1]}");
                 i = 2;
             }
-            string command = "open_" + r.GetType().Name.Substring(2).ToLowerInvariant() + "_editor";
+            string command = ResourcesHelper.EditorCommand(r);
             if (!Command.Names.Contains(command))
                 throw new ArgumentException($"{a[0]} has no code editor");
             Command.execute(command, new List<ResourceBase> { r },
@@ -264,9 +264,7 @@ namespace SolbeTec.Host
             if (a.Length >= 2)
                 view.SetCursor(Num(a[0]) - 1, Num(a[1]) - 1);
             string line = view.GetDocument().GetTextForLine(view.CursorPos.Line);
-            int start = view.CursorPos.Column;
-            while (start > 0 && (char.IsLetterOrDigit(line[start - 1]) || line[start - 1] == '_'))
-                start--;
+            int start = CodeEditor.WordStart(line, view.CursorPos.Column);
             candidateLength = view.CursorPos.Column - start;
             completions = TextEditorManager.TheCodeEditor.RequestCompletions(view) ?? new List<CodeCompItem>();
             output.WriteLine($"completions for '{line.Substring(start, candidateLength)}' at {view.CursorPos.Line + 1}:{view.CursorPos.Column + 1}"
@@ -332,7 +330,7 @@ namespace SolbeTec.Host
         /// <summary>A row of a list that draws rows of its font's height plus 8 (MessagesListBox).</summary>
         private void Row(GUIBase list, int index, string how)
         {
-            float pitch = ((list.GetType().GetProperty("Font")?.GetValue(list) as FontTTF)?.GetHeight() ?? FontTTF.Height) + 8;
+            float pitch = FontTTF.Height + 8;
             float y = (index - 1) * pitch + pitch / 2;
             if (how == "hover")
             {

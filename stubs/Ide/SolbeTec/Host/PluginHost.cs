@@ -42,9 +42,7 @@ namespace SolbeTec.Host
         private TimeSpan lastFrame;
 
         public TextWriter Output { get; private set; }
-        public IReadOnlyList<IPlugin> Plugins => plugins;
         public IReadOnlyList<object> Modules => modules.ToList();
-        public int FrameCount { get; private set; }
 
         /// <summary>The command names registered from created modules, with their triggers.</summary>
         public IReadOnlyList<(string Name, string Trigger)> ModuleCommands => commands.Select(c => (c.Name, c.Trigger)).ToList();
@@ -58,12 +56,9 @@ namespace SolbeTec.Host
             IDE.MainThread = Thread.CurrentThread;
             previousContext = SynchronizationContext.Current;
             SynchronizationContext.SetSynchronizationContext(context);
-            lock (MacroExpansion.Values)
-            {
-                if (userDirectory != null)
+            if (userDirectory != null)
+                lock (MacroExpansion.Values)
                     MacroExpansion.Values["user_directory"] = Path.GetFullPath(userDirectory).Replace('\\', '/').TrimEnd('/');
-                MacroExpansion.Values["current_skin"] = Path.Combine(AppContext.BaseDirectory, "Skins/Default").Replace('\\', '/');
-            }
             PreferencesManager.Load();
             CodeEditorCommands.Register();
             Command.OnExecute.DoEveryTime((name, args) => FireTrigger(name));
@@ -80,7 +75,7 @@ namespace SolbeTec.Host
             foreach (Type t in types.Where(typeof(IPlugin).IsAssignableFrom))
             {
                 var plugin = (IPlugin)Activator.CreateInstance(t);
-                if (!string.IsNullOrEmpty(plugin.FeatureFlag) && !IDE.IsFeatureEnabled(plugin.FeatureFlag))
+                if (!IDE.IsFeatureEnabled(plugin.FeatureFlag))
                     continue;
                 plugin.Initialise(out List<PluginFunction> functions);
                 plugins.Add(plugin);
@@ -179,7 +174,6 @@ namespace SolbeTec.Host
             context.Pump(this);
             YoYoTimer.UpdateAll(dt);
             WindowManager.Instance.RunFrame(dt);
-            FrameCount++;
         }
 
         /// <summary>Runs n frames, about 10 ms apart, each with the real time elapsed since the previous one.</summary>

@@ -80,17 +80,10 @@ namespace SolbeTec.KeyboardShortcuts
         {
             Shortcut found;
             lock (Shortcuts)
-                found = Shortcuts.FindLast(s => s.Hotkey.Name == hotkeyName && (s is not GadgetShortcut g || HasFocus(g.Gadget)));
+                found = Shortcuts.FindLast(s => s.Hotkey.Name == hotkeyName
+                    && (s is not GadgetShortcut g || WindowManager.Instance.ActiveGadget?.IsChildOf(g.Gadget) == true));
             found?.Action();
             return found != null;
-        }
-
-        private static bool HasFocus(GUIBase gadget)
-        {
-            for (GUIBase g = WindowManager.Instance.ActiveGadget; g != null; g = g.parent)
-                if (g == gadget)
-                    return true;
-            return false;
         }
     }
 }

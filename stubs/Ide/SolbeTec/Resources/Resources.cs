@@ -271,11 +271,10 @@ namespace SolbeTec.Resources
         }
 
         /// <summary>Executes the resource's editor command, e.g. open_script_editor (List&lt;ResourceBase&gt;, Result).</summary>
-        public static void OpenResourceEditor(ResourceBase r)
-        {
-            string kind = r.GetType().Name.Substring(2).ToLowerInvariant();
-            Command.execute("open_" + kind + "_editor", new List<ResourceBase> { r }, new Result { resource = r });
-        }
+        public static void OpenResourceEditor(ResourceBase r) =>
+            Command.execute(EditorCommand(r), new List<ResourceBase> { r }, new Result { resource = r });
+
+        internal static string EditorCommand(ResourceBase r) => "open_" + r.GetType().Name.Substring(2).ToLowerInvariant() + "_editor";
 
         /// <summary>The resource kind's icon in the IDE's icon font ("icon:GMScript").</summary>
         public static string GetResourceIcon(ResourceBase r) => "icon:" + r.resourceType;

@@ -50,7 +50,7 @@ namespace SolbeTec.TextEditor
             {
                 view = doc.AddView(false);
                 var window = DocumentWindow.All.FirstOrDefault(w => w.Resource == doc.Resource) ?? new DocumentWindow(doc.Resource);
-                window.AddTab(Path.GetFileNameWithoutExtension(doc.SourceFile), new TextEditorPanel(view));
+                window.AddTab(new TextEditorPanel(view));
             }
             DocumentTabItem.FindDocumentTab(owner, default, false, null).ActivateTab();
             if (result != null && result.lineNum >= 0)
@@ -68,20 +68,13 @@ namespace SolbeTec.TextEditor
             _ => null
         };
 
-        /// <summary>The code file, built as the plug-in's InactiveDocumentHandler builds it.</summary>
-        private static string CodePath(ResourceBase r)
+        /// <summary>The code file of a code owner, as its resource adapter gives it.</summary>
+        private static string CodePath(ResourceBase r) => r switch
         {
-            string dir = MacroExpansion.Expand("${project_dir}") + "/";
-            return r switch
-            {
-                GMScript => dir + "scripts/" + r.name + "/" + r.name + ".gml",
-                GMEvent ev when ev.parent is GMMoment => dir + ev.GetDirectory(null) + "/moment_" + ev.eventNum + ".gml",
-                GMEvent ev => dir + "objects/" + ev.parent.name + "/"
-                    + EventToString.GetEventName_Simple(ev.eventType, ev.eventNum, ev.collisionObjectId?.name) + ".gml",
-                GMRoom => dir + "rooms/" + r.name + "/RoomCreationCode.gml",
-                GMRInstance inst => dir + "rooms/" + inst.OwnerRoom.name + "/" + inst.GetCodePath(null),
-                _ => null
-            };
-        }
+            GMScript => r.adapter<GMScriptAdapter>().GetScriptPath(null),
+            GMEvent => r.adapter<GMEventAdapter>().GetCodePath(null),
+            GMRoom => r.adapter<GMRoomAdapter>().GetCreationCodePath(null),
+            _ => r.adapter<GMRInstanceAdapter>().GetCreationCodePath(null)
+        };
     }
 }

@@ -60,22 +60,23 @@ namespace SolbeTec.TextEditor
                 (view.Viewer as TextEditorPanel)?.Close();
         }
 
-        public List<CodeCompItem> RequestCompletions(Document doc, string candidate, string context, TextPos pos)
-        {
-            List<CodeCompItem> result = null;
-            m_codeCompletion.Provider.RequestCodeCompletions(doc, candidate, context, pos, items => result = items);
-            return result;
-        }
-
         /// <summary>Completions for the word before the cursor: context is the line's text before that word, pos the word's start.</summary>
         public List<CodeCompItem> RequestCompletions(DocumentView view)
         {
             string line = view.GetDocument().GetTextForLine(view.CursorPos.Line);
-            int start = view.CursorPos.Column;
-            while (start > 0 && (char.IsLetterOrDigit(line[start - 1]) || line[start - 1] == '_'))
-                start--;
-            return RequestCompletions(view.GetDocument(), line.Substring(start, view.CursorPos.Column - start), line.Substring(0, start),
-                new TextPos(view.CursorPos.Line, start));
+            int start = WordStart(line, view.CursorPos.Column);
+            List<CodeCompItem> result = null;
+            m_codeCompletion.Provider.RequestCodeCompletions(view.GetDocument(), line.Substring(start, view.CursorPos.Column - start),
+                line.Substring(0, start), new TextPos(view.CursorPos.Line, start), items => result = items);
+            return result;
+        }
+
+        /// <summary>Where the word (letters, digits, '_') that ends at column starts.</summary>
+        internal static int WordStart(string line, int column)
+        {
+            while (column > 0 && (char.IsLetterOrDigit(line[column - 1]) || line[column - 1] == '_'))
+                column--;
+            return column;
         }
     }
 
@@ -113,25 +114,6 @@ namespace SolbeTec.TextEditor
                 left += p.GetWidth(view);
             }
             return plugins;
-        }
-
-        /// <summary>Calls RenderLine of the view's gutter plug-ins for each visible line (areas relative to the panel's content).</summary>
-        public static void RenderGutters(DocumentView view)
-        {
-            var panel = (TextEditorPanel)view.Viewer;
-            float lineHeight = view.GetDocument().Settings.StyleConfig.LineHeight;
-            view.ResolveVisibleLineRange(panel.TopLine, panel.MaxVisibleLines, out int top, out int bottom);
-            for (int line = top; line <= bottom; line++)
-            {
-                float y = (line - panel.TopLine) * lineHeight, left = 0;
-                var full = new rect { x = 0, y = y, w = panel.GetGutterWidth(true), h = lineHeight };
-                foreach (var p in panel.GutterPlugins)
-                {
-                    int w = p.GetWidth(view);
-                    p.RenderLine(view, line, new rect { x = left, y = y, w = w, h = lineHeight }, full, view.ReadOnly, 0);
-                    left += w;
-                }
-            }
         }
     }
 }

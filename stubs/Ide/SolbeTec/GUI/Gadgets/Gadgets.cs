@@ -63,6 +63,14 @@ namespace SolbeTec.GUI.Gadgets
 
         protected override rect ComputeRect(rect slot) => Docked ? slot.Copy() : base.ComputeRect(slot);
 
+        /// <summary>For popups and menus: shows the window with its top left corner at (x, y) on the desktop.</summary>
+        protected void ShowAt(float x, float y)
+        {
+            Left = new GUIAlignmentInput(x, eGUIAlignmentMode.PixelSpace);
+            Top = new GUIAlignmentInput(y, eGUIAlignmentMode.PixelSpace);
+            WindowManager.Instance.AddWindow(this);
+        }
+
         /// <summary>For popups and menus: at Left/Top on the desktop, sized by the content.</summary>
         protected rect FloatingRect()
         {
@@ -80,9 +88,7 @@ namespace SolbeTec.GUI.Gadgets
 
         public void ActivateAt(point pos, GUIBase owner, bool b1, bool b2, int desktopId)
         {
-            Left = new GUIAlignmentInput(pos.x, eGUIAlignmentMode.PixelSpace);
-            Top = new GUIAlignmentInput(pos.y, eGUIAlignmentMode.PixelSpace);
-            WindowManager.Instance.AddWindow(this);
+            ShowAt(pos.x, pos.y);
             WindowManager.Instance.PanToGadget(this);
         }
 

@@ -5,7 +5,6 @@ using System.Linq;
 using SolbeTec.Core.Utils;
 using SolbeTec.Events;
 using SolbeTec.Graphics;
-using SolbeTec.GUI.Layout;
 using SolbeTec.KeyboardShortcuts;
 
 namespace SolbeTec.GUI.Gadgets
@@ -144,9 +143,7 @@ namespace SolbeTec.GUI.Gadgets
 
         private void Open(float x, float y)
         {
-            Left = new GUIAlignmentInput(x, eGUIAlignmentMode.PixelSpace);
-            Top = new GUIAlignmentInput(y, eGUIAlignmentMode.PixelSpace);
-            WindowManager.Instance.AddWindow(this);
+            ShowAt(x, y);
             WindowManager.Instance.SetFocus(this);
             OnActiveStateChange.Fire(h => h(true));
         }

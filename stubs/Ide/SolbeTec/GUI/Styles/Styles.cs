@@ -10,16 +10,7 @@ namespace SolbeTec.GUI.Styles
     [AttributeUsage(AttributeTargets.Property)]
     public class CSS : Attribute
     {
-        public CSS(string name, string description, eCSSMode mode)
-        {
-            Name = name;
-            Description = description;
-            Mode = mode;
-        }
-
-        public string Name { get; }
-        public string Description { get; }
-        public eCSSMode Mode { get; }
+        public CSS(string name, string description, eCSSMode mode) { }
     }
 
     public static class StyleManager

@@ -25,19 +25,13 @@ namespace SolbeTec.Core.Utils.Preferences
     public class Prefs : Attribute
     {
         public string full_name;
-        public int order;
         public string label;
-        public string locKey;
-        public string refresh;
         public ePrefType type;
 
         public Prefs(string full_name, int order, string label, string locKey, string refresh, ePrefType type)
         {
             this.full_name = full_name;
-            this.order = order;
             this.label = label;
-            this.locKey = locKey;
-            this.refresh = refresh;
             this.type = type;
         }
 
@@ -48,7 +42,7 @@ namespace SolbeTec.Core.Utils.Preferences
             : this(full_name, order, label, locKey, null, type) { }
 
         public Prefs(string full_name, int order, string label, string locKey, PrefRefreshType refresh)
-            : this(full_name, order, label, locKey, refresh.ToString(), ePrefType.PREF_ENUM) { }
+            : this(full_name, order, label, locKey, null, ePrefType.PREF_ENUM) { }
 
         public Prefs(string full_name, int order, string label, string locKey)
             : this(full_name, order, label, locKey, null, ePrefType.PREF_ENUM) { }

@@ -11,15 +11,13 @@ namespace SolbeTec.GUI.Gadgets.Documents
 
     public sealed class DocumentTabItem
     {
-        internal DocumentTabItem(DocumentWindow window, string title, TextEditorPanel panel)
+        internal DocumentTabItem(DocumentWindow window, TextEditorPanel panel)
         {
             Window = window;
-            Title = title;
             TabPanel = panel;
         }
 
         public DocumentWindow Window { get; }
-        public string Title { get; }
         public GUIBase TabPanel { get; }
 
         /// <summary>The tab whose editor shows the code of r (the document's subresource, or its resource).</summary>
@@ -62,9 +60,9 @@ namespace SolbeTec.GUI.Gadgets.Documents
 
         public static DocumentWindow Of(TextEditorPanel panel) => All.FirstOrDefault(w => w.tabs.Tabs.Any(t => t.TabPanel == panel));
 
-        public DocumentTabItem AddTab(string title, TextEditorPanel panel)
+        public DocumentTabItem AddTab(TextEditorPanel panel)
         {
-            var tab = new DocumentTabItem(this, title, panel);
+            var tab = new DocumentTabItem(this, panel);
             tabs.Tabs.Add(tab);
             return tab;
         }

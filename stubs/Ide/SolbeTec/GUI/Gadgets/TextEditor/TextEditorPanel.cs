@@ -23,7 +23,6 @@ namespace SolbeTec.GUI.Gadgets.TextEditor
             DocumentView = view;
             view.Viewer = this;
             GutterPlugins = TextEditorManager.CreateGutterPlugins(this);
-            OnRender.DoEveryTime((dt, area) => TextEditorManager.RenderGutters(DocumentView));
         }
 
         public DocumentView DocumentView { get; }
@@ -40,7 +39,10 @@ namespace SolbeTec.GUI.Gadgets.TextEditor
 
         public float GetGutterWidth(bool withPlugins) => LineNumberWidth + (withPlugins ? GutterPlugins.Sum(p => p.GetWidth(DocumentView)) : 0);
 
-        /// <summary>Draws the visible lines (number and text) relative to the content, as the gutter plug-ins draw.</summary>
+        /// <summary>
+        /// Draws the visible lines (number and text), then calls RenderLine of the gutter plug-ins for each of them;
+        /// all areas are relative to the content.
+        /// </summary>
         protected override void Render(TimeSpan dt, rect area)
         {
             var doc = DocumentView.GetDocument();
@@ -51,6 +53,17 @@ namespace SolbeTec.GUI.Gadgets.TextEditor
                 float y = (line - TopLine) * RowHeight;
                 TextRenderer.DrawOrderedText((line + 1).ToString(), textLeft - LineNumberWidth, y, FontTTF.Default, eFontAlign.Left, eFontAlign.Top, Colour.Gray);
                 TextRenderer.DrawOrderedText(doc.GetTextForLine(line), textLeft, y, FontTTF.Default, eFontAlign.Left, eFontAlign.Top, ContentColour);
+            }
+            for (int line = top; line <= bottom; line++)
+            {
+                float y = (line - TopLine) * RowHeight, left = 0;
+                var full = new rect(0, y, GetGutterWidth(true), RowHeight);
+                foreach (var p in GutterPlugins)
+                {
+                    int w = p.GetWidth(DocumentView);
+                    p.RenderLine(DocumentView, line, new rect(left, y, w, RowHeight), full, DocumentView.ReadOnly, 0);
+                    left += w;
+                }
             }
         }
 
