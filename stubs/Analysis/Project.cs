@@ -48,7 +48,7 @@ public class FeatherProject
     /// <summary>The analysis of the open project (null when none is open or the plug-in's analysis is off), fully parsed.</summary>
     public static Task<FeatherProject> FromCurrentProject()
     {
-        if (ProjectInfo.Current == null || FeatherRuntime.Runtime?.IsEnabled == false)
+        if (ProjectInfo.Current == null)
             return Task.FromResult<FeatherProject>(null);
         var project = new FeatherProject();
         project.Parse(true);

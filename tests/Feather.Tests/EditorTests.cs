@@ -117,7 +117,7 @@ public class EditorTests
                  {
                      ("10 6", "GM2017 - Inconsistent naming. Recommended name is '_badName'.BadName: Any"), ("10 32", "#macro MAX_HP 100"),
                      ("13 7", "FRUIT: Enum {  APPLE,"), ("9 6", "_p: Struct {  a: Real,  b: String,  c: Real,}"),
-                     ("11 13", "c_red: RealRed (#FF0000)Hex#ff0000"), ("11 21", "Hex#ff8000R255G128B0"), ("11 30", "Hex#ff8000"),
+                     ("11 13", "c_red: RealRed (#FF0000)Hex#ff0000"), ("11 21", "Hex#ff8000R255G128B0"), ("11 29", "Hex#ff8000"),
                      ("12 82", "room_width: RealThe room's width"), ("12 23", "Size32 px, 48 pxFrames2"), ("12 33", "Volume50%"),
                      ("12 43", "FamilyCourier"), ("12 53", "Spritespr_hero"), ("12 63", "LanguageHLSL11"), ("12 72", "pth_walk: Asset.GMPath")
                  })

@@ -175,6 +175,16 @@ public class LintWindowTests
     }
 
     [Fact]
+    public void GoToADotTokenGoesToTheEndOfThePathBeforeIt()
+    {
+        fx.Open("LintWin");
+        fx.Run("file scripts/Alpha/Alpha.gml list[0].size = 1;", "wait");
+        fx.OnUiThread(() => DalroMex.Feather.Utility.DocumentUtility.GoToToken(new DalroMex.Feather.GML.Lexer.Token
+            { Value = ".", Line = 1, Column = 8, Resource = SolbeTec.Resources.ProjectInfo.Current.FindResourceByName("Alpha") }));
+        Assert.Contains("editor scripts/Alpha/Alpha.gml, cursor 1:8", fx.Run("frames 2", "print editor"));
+    }
+
+    [Fact]
     public void PlaceIsSavedWithTheProjectLayoutAndRestored()
     {
         string dir = fx.Open("LintWin");

@@ -22,14 +22,17 @@ public class ReferencesTests
     {
         fx.Open("Refs");
         string o = fx.Run("edit obj_hero Step_0 1 2", "hotkey Enumerate References", "print window OccurrencesGadget", "print editor");
-        Assert.Contains("LabelOccurrences \"'hp': occurrence 1 of 5\"", o);
+        // The label counts the result the editor went to.
+        Assert.Contains("LabelOccurrences \"'hp': occurrence 2 of 5\"", o);
         Assert.Contains("editor objects/obj_hero/Create_0.gml, cursor 1:3", o);
-        Assert.Contains("editor objects/obj_enemy/Create_0.gml, cursor 2:12", Editor("click ButtonPrevious"));
+        o = Editor("click ButtonPrevious", "print window OccurrencesGadget");
+        Assert.Contains("editor objects/obj_enemy/Create_0.gml, cursor 2:12", o);
+        Assert.Contains("'hp': occurrence 1 of 5", o);
         Assert.Contains("editor objects/obj_hero/Step_0.gml, cursor 2:15", Editor("click ButtonPrevious"));
         // The hotkey on an occurrence of the same variable goes on to the next one; the last wraps to the first.
         Assert.Contains("editor objects/obj_enemy/Create_0.gml, cursor 2:12", Editor("hotkey Enumerate References"));
         o = Editor("click ButtonNext", "print window OccurrencesGadget");
-        Assert.Contains("'hp': occurrence 1 of 5", o);
+        Assert.Contains("'hp': occurrence 2 of 5", o);
         Assert.Contains("editor objects/obj_hero/Create_0.gml, cursor 1:3", o);
     }
 
@@ -76,6 +79,16 @@ public class ReferencesTests
         Assert.StartsWith("life = MAX_HP;", File.ReadAllText(dir + "/objects/obj_hero/Create_0.gml"));
         Assert.Contains("obj_hero.life = global.level;", File.ReadAllText(dir + "/objects/obj_enemy/Create_0.gml"));
         Assert.Contains("[search output panel: 6 entries]", o);
+    }
+
+    [Fact]
+    public void AWriteThatCannotBeQueuedFailsInsteadOfBeingLost()
+    {
+        fx.Open("Refs");
+        // A room without creation code has no file to write to.
+        var e = Assert.ThrowsAny<System.Exception>(() => fx.OnUiThread(() =>
+            global::Feather.Ui.InactiveDocumentHandler.TryCreate(new GMRoom { name = "rm_without_code" }).SetContents("x = 1;")));
+        Assert.IsType<System.ArgumentNullException>(e.InnerException);
     }
 
     [Fact]

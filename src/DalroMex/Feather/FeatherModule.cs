@@ -224,11 +224,11 @@ public sealed partial class FeatherModule : IFeatherRuntime, IProvideIDE, IDispo
                 var isMandatory = reparseProject;
                 if (isMandatory != null)
                 {
-                    Project.Parse(isMandatory.Value);
                     // A full project parse covers every queued context, so those entries are
-                    // dropped rather than parsed twice.
+                    // dropped rather than parsed twice; what is asked for during the parse stays.
                     parseQueue.Clear();
                     reparseProject = null;
+                    Project.Parse(isMandatory.Value);
                 }
 
                 while (parseQueue.TryDequeue(out var parseContext))
@@ -263,7 +263,7 @@ public sealed partial class FeatherModule : IFeatherRuntime, IProvideIDE, IDispo
         var timer = Stopwatch.StartNew();
         
         InactiveDocumentHandler.ProjectDirectory = MacroExpansion.Expand("${project_dir}");
-        Project = await FeatherProject.FromCurrentProject();
+        Project = IsEnabled ? await FeatherProject.FromCurrentProject() : null;
         
         if(Project == null)
         {

@@ -73,8 +73,9 @@ namespace Feather.Ui
             }
             catch
             {
-                // Any read failure is cached as empty text until the entry is invalidated.
-                contents = "";
+                // A read failure gives empty text without caching it, so the next call reads the
+                // file again.
+                return "";
             }
 
             Cache[resource] = contents;

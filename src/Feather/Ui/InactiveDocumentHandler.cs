@@ -65,17 +65,11 @@ namespace Feather.Ui
             }
 
             // The write is only queued here; nothing reaches disk until ProcessContentToSave runs.
-            try
-            {
-                FileCache.AddContentToSave(ScriptPath, value);
+            // A failure, such as no path for the resource, reaches the caller.
+            FileCache.AddContentToSave(ScriptPath, value);
 
-                // Invalidate cached file contents so GetContents returns the new text on the next property access
-                FileCache.Remove(Resource);
-            }
-            catch
-            {
-                // Silently fail if we somehow didn't have access to the project directory.
-            }
+            // Invalidate cached file contents so GetContents returns the new text on the next property access
+            FileCache.Remove(Resource);
         }
 
         public static InactiveDocumentHandler TryCreate(ResourceBase controller)

@@ -41,8 +41,9 @@ namespace DalroMex.Feather.Utility
       }
       // The loop stops one before the first character that is not part of the path.
       ++start;
-      // Scans forward with no dots allowed, so the path ends at the end of the current identifier.
-      int end = column - 1;
+      // Scans forward with no dots allowed, so the path ends at the end of the current identifier,
+      // or after the bracket or parenthesis just before the cursor.
+      int end = column > 0 && text[column - 1] is ']' or ')' ? column : column - 1;
       for (; end >= 0 && end < text.Length; ++end)
       {
         char current = text[end];

@@ -36,9 +36,9 @@ namespace DalroMex.Feather.GML.Rewriting
         return;
       // The project-wide pass runs off the UI thread; progress updates are routed back through
       // UiDispatcher.
+      RewriteEngine.blockApply = true;
       Task.Factory.StartNew((Action) (() =>
       {
-        RewriteEngine.blockApply = true;
         IDE.BlockInput();
         RewriteEngine.SetAnalysisProgress(0.0f);
         try
@@ -162,7 +162,8 @@ namespace DalroMex.Feather.GML.Rewriting
       catch (Exception ex)
       {
         Log.Write(eLog.All, ex.GenerateExceptionBlock());
-        Debugger.Break();
+        if (Debugger.IsAttached)
+          Debugger.Break();
         return false;
       }
       return true;

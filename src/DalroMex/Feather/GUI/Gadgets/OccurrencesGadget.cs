@@ -66,10 +66,10 @@ namespace DalroMex.Feather.GUI.Gadgets
         public void GotoPrevious()
         {
             // Stepping back from the first result wraps to the last one. With 4 results, index 0
-            // becomes 4, which the label shows as 4 of 4.
-            if (--index < 1)
+            // becomes 3.
+            if (--index < 0)
             {
-                index = searchResults.Count;
+                index = searchResults.Count - 1;
             }
 
             DocumentUtility.GoToToken(searchResults[index % searchResults.Count]);
@@ -88,9 +88,9 @@ namespace DalroMex.Feather.GUI.Gadgets
 
         private void UpdateLayout()
         {
-            // The label receives three arguments: the variable name, the position derived from
-            // index, and the total number of results.
-            LabelOccurrences.LocalisationArguments = new[] { Target.ToString(), ((index - 1) % searchResults.Count + 1).ToString(), searchResults.Count.ToString() };
+            // The label receives three arguments: the variable name, the one-based position of the
+            // result that index selects, and the total number of results.
+            LabelOccurrences.LocalisationArguments = new[] { Target.ToString(), (index % searchResults.Count + 1).ToString(), searchResults.Count.ToString() };
         }
 
         private void HandleKeyDown(

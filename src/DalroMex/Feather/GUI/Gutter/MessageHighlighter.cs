@@ -184,7 +184,7 @@ namespace DalroMex.Feather.GUI.Gutter
 
 			float gutterLeft = view.GetGutterWidth(true) - view.HorizontalScrollValue;
 			float scrollTop  = -view.VerticalScrollValue;
-			float right      = fullLineArea.right;
+			float right      = view.GetGutterWidth(true);
 
 			view.DocumentView.ResolveVisibleLineRange(view.TopLine, view.MaxVisibleLines, out int topLine, out int botLine);
 			// Shifted to one-based to compare with token lines.

@@ -97,7 +97,7 @@ namespace DalroMex.Feather.GUI.Gutter
 				((GUIBase) ide).OnMouseDown.DoEveryTime(this.MouseDown);
 				
 				// The shortcut is registered once per plugin instance and unregistered when the
-				// first panel it was bound to is destroyed.
+				// panel it was bound to is destroyed, so the next Setup registers it again.
 				if (this.QuickFixMenuShortcut == null)
 				{
 					var hk = KeyboardShortcutManager.GetHotkeyByName("Open QuickFix Menu");
@@ -108,7 +108,11 @@ namespace DalroMex.Feather.GUI.Gutter
 						KeyboardShortcutManager.RegisterShortcut(sc);
 						this.QuickFixMenuShortcut = sc;
 						
-						((GUIBase) ide).OnDestroyed.DoOnce(_ => KeyboardShortcutManager.UnregisterShortcut(this.QuickFixMenuShortcut));
+						((GUIBase) ide).OnDestroyed.DoOnce(_ =>
+						{
+							KeyboardShortcutManager.UnregisterShortcut(this.QuickFixMenuShortcut);
+							this.QuickFixMenuShortcut = null;
+						});
 					}
 				}
 			}

@@ -38,7 +38,10 @@ namespace DalroMex.Feather.GUI.Intellisense
 
 		private void Feather_OnProjectClosed()
 		{
-			SetIntellisenseProvider(CreateStudioDefaultIntellisenseProvider());
+			// Without the editor's own provider, the editor is left unchanged.
+			IIntellisenseProvider provider = CreateStudioDefaultIntellisenseProvider();
+			if (provider != null)
+				SetIntellisenseProvider(provider);
 		}
 
 		/// <summary>
@@ -70,7 +73,7 @@ namespace DalroMex.Feather.GUI.Intellisense
 
 		/// <summary>
 		/// Builds the editor's own provider by reflection and returns null on any failure, which
-		/// makes SetIntellisenseProvider throw inside the close handler.
+		/// makes the close handler leave the editor's provider unchanged.
 		/// </summary>
 		private static IIntellisenseProvider CreateStudioDefaultIntellisenseProvider()
 		{

@@ -144,15 +144,13 @@ namespace DalroMex.Feather.GUI.Windows
         /// </summary>
         public void Close()
         {
-            // Shortcuts are removed only while a window exists; when the window is null they stay
-            // registered.
-            if (window == null)
-                return;
-
             // The array is cleared after removal so a second Close cannot unregister the same
-            // shortcuts again.
+            // shortcuts again; they are removed even when no window exists.
             RemoveShortcuts(m_shortcuts);
             m_shortcuts = null;
+
+            if (window == null)
+                return;
 
             window.Close();
         }

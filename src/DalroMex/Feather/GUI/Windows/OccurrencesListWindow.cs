@@ -105,7 +105,7 @@ namespace DalroMex.Feather.GUI.Windows
                     // Advances to the newline before the token's line. On line 1 the loop does not
                     // run, and the slice starts at index 0.
                     for (int i = searchResult.Line - 1; startIndex != -1 && i > 0; --i)
-                        startIndex = docContents.IndexOf("\n", startIndex + 1, StringComparison.Ordinal);
+                        startIndex = docContents.IndexOf("\n", i == searchResult.Line - 1 ? 0 : startIndex + 1, StringComparison.Ordinal);
 
                     // -1 means the document has fewer lines than the token claims, so the context
                     // shows "...".

@@ -41,7 +41,7 @@ namespace SolbeTec.GUI.Gadgets.TextEditor
 
         /// <summary>
         /// Draws the visible lines (number and text), then calls RenderLine of the gutter plug-ins for each of them;
-        /// all areas are relative to the content.
+        /// all areas are relative to the content, and the full line area is as wide as the content.
         /// </summary>
         protected override void Render(TimeSpan dt, rect area)
         {
@@ -57,7 +57,7 @@ namespace SolbeTec.GUI.Gadgets.TextEditor
             for (int line = top; line <= bottom; line++)
             {
                 float y = (line - TopLine) * RowHeight, left = 0;
-                var full = new rect(0, y, GetGutterWidth(true), RowHeight);
+                var full = new rect(0, y, area.w, RowHeight);
                 foreach (var p in GutterPlugins)
                 {
                     int w = p.GetWidth(DocumentView);

@@ -603,6 +603,9 @@ namespace SolbeTec.Plugins.MiscPlugins.Feather.GUI.Gutter
                         (signature[i] == '\r' && i + 1 < signature.Length && signature[i+1] == '\n') ||
                         (signature[i] == '\r' && (i + 1 >= signature.Length || signature[i+1] != '\n')))
                     {
+                        // The "\n" of a "\r\n" is skipped, so the pair ends one line only.
+                        if (signature[i] == '\r' && i + 1 < signature.Length && signature[i+1] == '\n')
+                            i++;
                         lines.Add(line);
                         line = null;
                         accum = i + 1;
@@ -1580,7 +1583,7 @@ namespace SolbeTec.Plugins.MiscPlugins.Feather.GUI.Gutter
                 {
                     int start = t.Column + 1;
                     int end = start + t.Value.Length;
-                    if (cursor.Column - 1 + 1 >= start && cursor.Column + 1 <= end)
+                    if (cursor.Column + 1 >= start && cursor.Column + 1 <= end)
                     {
                         Expression = expression;
                         // Returning 0 without calling the base stops descent into this call's
