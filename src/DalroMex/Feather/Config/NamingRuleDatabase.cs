@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using SolbeTec.Core.Utils.Preferences;
 
-using PKind = SolbeTec.Core.Utils.Preferences.ePrefType;
-
 namespace DalroMex.Feather.Config;
 
 /// <summary>
@@ -18,10 +16,10 @@ public class NamingRuleDatabase : INamingRuleDatabase
     /// The second attribute argument, 0, 1 or 2, is shared by related settings: every naming rule
     /// uses 2, the blocklist 1, and this checkbox 0.
     /// </summary>
-    [Prefs("GM2017HelpLabel", 0, "GM2017 Help Label", "Feather_GM2017Help", PKind.CheckBox)]
+    [Prefs("GM2017HelpLabel", 0, "GM2017 Help Label", "Feather_GM2017Help", ePrefType.CheckBox)]
     public bool GM2017HelpLabel { get; set; }
 
-    [Prefs("NameBlocklist", 1, "Identifier Blocklist", "Feather_NameBlocklist", "intellisense", PKind.BigTextInCategory)]
+    [Prefs("NameBlocklist", 1, "Identifier Blocklist", "Feather_NameBlocklist", "intellisense", ePrefType.BigTextInCategory)]
     public string Blocklist
     {
         get => _blocklist;
@@ -43,47 +41,47 @@ public class NamingRuleDatabase : INamingRuleDatabase
         }
     }
 
-    [Prefs("InstanceVariableNameRule", 2, "Instance Variable Naming Rule", "Feather_InstanceVariable", "intellisense", PKind.NamingRule)]
+    [Prefs("InstanceVariableNameRule", 2, "Instance Variable Naming Rule", "Feather_InstanceVariable", "intellisense", ePrefType.NamingRule)]
     public NamingRule InstanceVariable { get; set; }
-    [Prefs("LocalVariableNameRule", 2, "Local Variable Naming Rule", "Feather_LocalVariable", "intellisense", PKind.NamingRule)]
+    [Prefs("LocalVariableNameRule", 2, "Local Variable Naming Rule", "Feather_LocalVariable", "intellisense", ePrefType.NamingRule)]
     public NamingRule LocalVariable { get; set; }
-    [Prefs("ParamVariableNameRule", 2, "Function Parameter Naming Rule", "Feather_ParamVariable", "intellisense", PKind.NamingRule)]
+    [Prefs("ParamVariableNameRule", 2, "Function Parameter Naming Rule", "Feather_ParamVariable", "intellisense", ePrefType.NamingRule)]
     public NamingRule ParamVariable { get; set; }
-    [Prefs("EnumNameRule", 2, "Enum Naming Rule", "Feather_Enum", "intellisense", PKind.NamingRule)]
+    [Prefs("EnumNameRule", 2, "Enum Naming Rule", "Feather_Enum", "intellisense", ePrefType.NamingRule)]
     public NamingRule Enum { get; set; }
-    [Prefs("EnumMemberNameRule", 2, "Enum Member Naming Rule", "Feather_EnumMember", "intellisense", PKind.NamingRule)]
+    [Prefs("EnumMemberNameRule", 2, "Enum Member Naming Rule", "Feather_EnumMember", "intellisense", ePrefType.NamingRule)]
     public NamingRule EnumMember { get; set; }
-    [Prefs("MacroNameRule", 2, "Macro Naming Rule", "Feather_Macro", "intellisense", PKind.NamingRule)]
+    [Prefs("MacroNameRule", 2, "Macro Naming Rule", "Feather_Macro", "intellisense", ePrefType.NamingRule)]
     public NamingRule Macro { get; set; }
-    [Prefs("FunctionNameRule", 2, "Function Naming Rule", "Feather_Function", "intellisense", PKind.NamingRule)]
+    [Prefs("FunctionNameRule", 2, "Function Naming Rule", "Feather_Function", "intellisense", ePrefType.NamingRule)]
     public NamingRule Function { get; set; }
-    [Prefs("ConstructorFunctionNameRule", 2, "Constructor Function Naming Rule", "Feather_ConstructorFunction", "intellisense", PKind.NamingRule)]
+    [Prefs("ConstructorFunctionNameRule", 2, "Constructor Function Naming Rule", "Feather_ConstructorFunction", "intellisense", ePrefType.NamingRule)]
     public NamingRule ConstructorFunction { get; set; }
-    [Prefs("AnimationCurveNameRule", 2, "Animation Curve Naming Rule", "Feather_AnimationCurve", "intellisense", PKind.NamingRule)]
+    [Prefs("AnimationCurveNameRule", 2, "Animation Curve Naming Rule", "Feather_AnimationCurve", "intellisense", ePrefType.NamingRule)]
     public NamingRule AnimationCurve { get; set; }
-    [Prefs("SpriteNameRule", 2, "Sprite Naming Rule", "Feather_Sprite", "intellisense", PKind.NamingRule)]
+    [Prefs("SpriteNameRule", 2, "Sprite Naming Rule", "Feather_Sprite", "intellisense", ePrefType.NamingRule)]
     public NamingRule Sprite { get; set; }
-    [Prefs("TileSetNameRule", 2, "TileSet Naming Rule", "Feather_TileSet", "intellisense", PKind.NamingRule)]
+    [Prefs("TileSetNameRule", 2, "TileSet Naming Rule", "Feather_TileSet", "intellisense", ePrefType.NamingRule)]
     public NamingRule TileSet { get; set; }
-    [Prefs("SoundNameRule", 2, "Sound Naming Rule", "Feather_Sound", "intellisense", PKind.NamingRule)]
+    [Prefs("SoundNameRule", 2, "Sound Naming Rule", "Feather_Sound", "intellisense", ePrefType.NamingRule)]
     public NamingRule Sound { get; set; }
-    [Prefs("PathNameRule", 2, "Path Naming Rule", "Feather_Path", "intellisense", PKind.NamingRule)]
+    [Prefs("PathNameRule", 2, "Path Naming Rule", "Feather_Path", "intellisense", ePrefType.NamingRule)]
     public NamingRule Path { get; set; }
-    [Prefs("ScriptNameRule", 2, "Script Naming Rule", "Feather_Script", "intellisense", PKind.NamingRule)]
+    [Prefs("ScriptNameRule", 2, "Script Naming Rule", "Feather_Script", "intellisense", ePrefType.NamingRule)]
     public NamingRule Script { get; set; }
-    [Prefs("ShaderNameRule", 2, "Shader Naming Rule", "Feather_Shader", "intellisense", PKind.NamingRule)]
+    [Prefs("ShaderNameRule", 2, "Shader Naming Rule", "Feather_Shader", "intellisense", ePrefType.NamingRule)]
     public NamingRule Shader { get; set; }
-    [Prefs("FontNameRule", 2, "Font Naming Rule", "Feather_Font", "intellisense", PKind.NamingRule)]
+    [Prefs("FontNameRule", 2, "Font Naming Rule", "Feather_Font", "intellisense", ePrefType.NamingRule)]
     public NamingRule Font { get; set; }
-    [Prefs("TimelineNameRule", 2, "Timeline Naming Rule", "Feather_Timeline", "intellisense", PKind.NamingRule)]
+    [Prefs("TimelineNameRule", 2, "Timeline Naming Rule", "Feather_Timeline", "intellisense", ePrefType.NamingRule)]
     public NamingRule Timeline { get; set; }
-    [Prefs("ObjectNameRule", 2, "Object Naming Rule", "Feather_Object", "intellisense", PKind.NamingRule)]
+    [Prefs("ObjectNameRule", 2, "Object Naming Rule", "Feather_Object", "intellisense", ePrefType.NamingRule)]
     public NamingRule Object { get; set; }
-    [Prefs("RoomNameRule", 2, "Room Naming Rule", "Feather_Room", "intellisense", PKind.NamingRule)]
+    [Prefs("RoomNameRule", 2, "Room Naming Rule", "Feather_Room", "intellisense", ePrefType.NamingRule)]
     public NamingRule Room { get; set; }
-    [Prefs("SequenceNameRule", 2, "Sequence Naming Rule", "Feather_Sequence", "intellisense", PKind.NamingRule)]
+    [Prefs("SequenceNameRule", 2, "Sequence Naming Rule", "Feather_Sequence", "intellisense", ePrefType.NamingRule)]
     public NamingRule Sequence { get; set; }
-    [Prefs("OtherResourceNameRule", 2, "Other Resource Naming Rule", "Feather_OtherResource", "intellisense", PKind.NamingRule)]
+    [Prefs("OtherResourceNameRule", 2, "Other Resource Naming Rule", "Feather_OtherResource", "intellisense", ePrefType.NamingRule)]
     public NamingRule OtherResource { get; set; }
 
     /// <summary>

@@ -29,7 +29,6 @@ using DalroMex.Feather.Rule.Compiler;
 using DalroMex.Feather.GML.Parser.Expressions;
 using System.Xml;
 using SolbeTec.Plugins.MiscPlugins.Feather.Utility;
-using Expst = SolbeTec.Plugins.MiscPlugins.Feather.Utility.ContextUtility;
 using DalroMex.Feather.GML.Parser.Visitors;
 using DalroMex.Feather.GML.Lexer;
 using DalroMex.Feather.GML.Rewriting;
@@ -2072,12 +2071,12 @@ namespace SolbeTec.Plugins.MiscPlugins.Feather.GUI.Gutter
             }
             
             // Get the context stuff for the beginning of the expression, and update the local context if needed.
-            Expst.ResolveContextAtPosition(
+            ContextUtility.ResolveContextAtPosition(
                 localContext, cursorPos.Line, cursorPos.Column,
                 out localContext, out ResourceContext globalContext, out ResourceContext enumContext
             );
             
-            (GmlVariable targetVariable, string hoverVarName, _) = Expst.ResolveVariableFromPath(
+            (GmlVariable targetVariable, string hoverVarName, _) = ContextUtility.ResolveVariableFromPath(
                 fullPath, localContext, globalContext, enumContext
             );
 
