@@ -797,14 +797,14 @@ public sealed partial class FeatherModule : IFeatherRuntime, IProvideIDE, IDispo
         if (context == null) return null;
 
         // The identifier path is read before the context is narrowed to the scope at the cursor.
-        // The variable is then resolved within that scope and its parent and self contexts.
+        // The variable is then resolved within that scope and its global and self contexts.
         var identifierPath = DocumentUtility.GetIdentifierPathAtCursor(doc, cursorPos.Line, cursorPos.Column).Item1;
         ContextUtility.ResolveContextAtPosition(context, cursorPos.Line, cursorPos.Column,
             out context,
-            out ResourceContext parentContext,
+            out ResourceContext globalContext,
             out ResourceContext selfContext);
 
-        return ContextUtility.ResolveVariableFromPath(identifierPath, context, parentContext, selfContext, false).Item1;
+        return ContextUtility.ResolveVariableFromPath(identifierPath, context, globalContext, selfContext, false).Item1;
     }
 
     #endregion

@@ -2073,11 +2073,11 @@ namespace SolbeTec.Plugins.MiscPlugins.Feather.GUI.Gutter
             // Get the context stuff for the beginning of the expression, and update the local context if needed.
             ContextUtility.ResolveContextAtPosition(
                 localContext, cursorPos.Line, cursorPos.Column,
-                out localContext, out ResourceContext globalContext, out ResourceContext enumContext
+                out localContext, out ResourceContext globalContext, out ResourceContext selfContext
             );
             
             (GmlVariable targetVariable, string hoverVarName, _) = ContextUtility.ResolveVariableFromPath(
-                fullPath, localContext, globalContext, enumContext
+                fullPath, localContext, globalContext, selfContext
             );
 
             // Check local variable
