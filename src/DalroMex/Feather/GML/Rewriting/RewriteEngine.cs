@@ -37,7 +37,7 @@ namespace DalroMex.Feather.GML.Rewriting
       // The project-wide pass runs off the UI thread; progress updates are routed back through
       // UiDispatcher.
       RewriteEngine.blockApply = true;
-      Task.Factory.StartNew((Action) (() =>
+      Task.Factory.StartNew(() =>
       {
         IDE.BlockInput();
         RewriteEngine.SetAnalysisProgress(0.0f);
@@ -53,7 +53,7 @@ namespace DalroMex.Feather.GML.Rewriting
             {
               // Progress is index over total count, so with 4 contexts the third shows 0.5;
               // contexts that do not own a script are skipped but still counted.
-              RewriteEngine.SetAnalysisProgress((float) index / (float) list.Count);
+              RewriteEngine.SetAnalysisProgress((float) index / list.Count);
               // Reparse is turned off per script because the whole project is saved and parsed
               // once after the loop.
               this.ApplyTo(context, visitor, notifyUser, false);
@@ -71,7 +71,7 @@ namespace DalroMex.Feather.GML.Rewriting
         // Not inside the finally block, so a failed pass skips the save and reparse.
         global::Feather.Ui.FileCache.ProcessContentToSave();
         FeatherModule.Instance.ParseProject(true);
-      }), TaskCreationOptions.LongRunning);
+      }, TaskCreationOptions.LongRunning);
     }
 
     public bool ApplyTo(
@@ -87,9 +87,9 @@ namespace DalroMex.Feather.GML.Rewriting
       if (FeatherModule.Instance.Project == null)
         return false;
       LintMessageCollection messages;
-      // Zero means the rewrite failed; one means it succeeded or there was nothing to change.
-      int num = RewriteEngine.ApplyTo(context, visitor, out messages) ? 1 : 0;
-      if (num == 0 && notifyUser)
+      // False means the rewrite failed; true means it succeeded or there was nothing to change.
+      bool succeeded = RewriteEngine.ApplyTo(context, visitor, out messages);
+      if (!succeeded && notifyUser)
       {
         // Parser messages get a list window; a failure with no messages came from an unexpected
         // exception, which is only logged.
@@ -104,7 +104,7 @@ namespace DalroMex.Feather.GML.Rewriting
         global::Feather.Ui.FileCache.ProcessContentToSave();
         FeatherModule.Instance.ParseContext(context);
       }
-      return num != 0;
+      return succeeded;
     }
 
     public object GenerateWorkspaceEdit(RewriteVisitor visitor, bool notifyUser = true) => throw new InvalidOperationException("Not intended for Feather Plugin");
@@ -123,24 +123,24 @@ namespace DalroMex.Feather.GML.Rewriting
       if (visitor == null)
         throw new ArgumentNullException(nameof (visitor));
       messages = new LintMessageCollection(context.Project);
-      ResourceContext context1;
+      ResourceContext scriptContext;
       // Walks up to the nearest ancestor that owns a script, since the rewrite works on the whole
       // script text.
-      for (context1 = context; context1 != null && !context1.OwnsScript; context1 = context1.ParentContext)
+      for (scriptContext = context; scriptContext != null && !scriptContext.OwnsScript; scriptContext = scriptContext.ParentContext)
       {
       }
-      if (context1 == null || !context1.OwnsScript)
+      if (scriptContext == null || !scriptContext.OwnsScript)
         return true;
-      DocumentHandler documentHandler = DocumentHandler.ResolveFor(context1);
+      DocumentHandler documentHandler = DocumentHandler.ResolveFor(scriptContext);
       if (documentHandler == null)
         return true;
       try
       {
         string contents = documentHandler.GetContents();
-        ScriptExpression scriptExpression = new Parser.Parser((IEnumerable<Token>) new Tokenizer(contents, documentHandler.Resource, messages, null), messages).ParseScript();
+        ScriptExpression scriptExpression = new Parser.Parser(new Tokenizer(contents, documentHandler.Resource, messages, null), messages).ParseScript();
         // The visitor must know the context before it walks the tree.
-        visitor.CurrentContext = context1;
-        Expression rewrittenScript = scriptExpression.Accept<Expression>((IExpressionVisitor<Expression>) visitor);
+        visitor.CurrentContext = scriptContext;
+        Expression rewrittenScript = scriptExpression.Accept<Expression>(visitor);
         // An unmodified tree is never reprinted, so formatting that the reprinter would change is
         // left alone.
         if (!visitor.DidModifyAst)
@@ -173,12 +173,12 @@ namespace DalroMex.Feather.GML.Rewriting
     /// Can be called from any thread; a value of 1 or more completes the bar instead of updating
     /// it.
     /// </summary>
-    private static void SetAnalysisProgress(float progress) => UiDispatcher.Invoke((UiDispatcher.DispatchDelegate) (() =>
+    private static void SetAnalysisProgress(float progress) => UiDispatcher.Invoke(() =>
     {
-      if ((double) progress >= 1.0)
+      if (progress >= 1)
         FeatherModule.Instance.Ide.WindowManager.CompleteProgressBar("Feather_ApplyRewrite");
       else
         FeatherModule.Instance.Ide.WindowManager.UpdateProgressBar("Feather_ApplyRewrite", progress);
-    }));
+    });
   }
 }
