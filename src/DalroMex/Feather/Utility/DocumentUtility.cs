@@ -63,7 +63,7 @@ namespace DalroMex.Feather.Utility
       YYCodeEditor.DocumentView view = DocumentUtility.OpenDocumentViewForResource(token.Resource);
       if (view == null)
         return;
-      DocumentTabItem.FindDocumentTab(token.Resource, default (eDocumentType), false, (TabItem) null)?.ActivateTab();
+      DocumentTabItem.FindDocumentTab(token.Resource, default (eDocumentType), false, null)?.ActivateTab();
       if (view.Viewer is GUIBase viewer)
       {
         FeatherModule.Instance.Ide.WindowManager.SetFocus(viewer, true, false, false);
@@ -87,7 +87,7 @@ namespace DalroMex.Feather.Utility
       }
       // Deferred to the next frame so the freshly opened or activated view is laid out before the
       // jump.
-      UiDispatcher.Enqueue((UiDispatcher.DispatchDelegate) (() => view.GotoPositionInEditor(value, line, column)));
+      UiDispatcher.Enqueue(() => view.GotoPositionInEditor(value, line, column));
     }
 
     /// <summary>

@@ -83,9 +83,8 @@ namespace DalroMex.Feather.GUI.Gutter
 				if (view == null)
 					return null;
 
-				GUIBase viewGadget = (GUIBase)file.Viewer;
-				float mx = WindowManager.MouseX - viewGadget.AbsoluteMouseInputRect.x;
-				float my = WindowManager.MouseY - viewGadget.AbsoluteMouseInputRect.y;
+				float mx = WindowManager.MouseX - view.AbsoluteMouseInputRect.x;
+				float my = WindowManager.MouseY - view.AbsoluteMouseInputRect.y;
 				view.Layout.ConvertRelativePositionToGadgetOrigin((int)mx, (int)my, out mx, out my);
 
 				view.ClipPosToCursorPos((int)mx, (int)my, out int tx, out int ty);

@@ -90,11 +90,11 @@ namespace DalroMex.Feather.GUI.Gutter
 			// never register them twice.
 			if (view.Viewer is TextEditorPanel ide)
 			{
-				((GUIBase) ide).OnMouseMove.Remove(this.MouseMove);
-				((GUIBase) ide).OnMouseMove.DoEveryTime(this.MouseMove);
+				ide.OnMouseMove.Remove(this.MouseMove);
+				ide.OnMouseMove.DoEveryTime(this.MouseMove);
 				
-				((GUIBase) ide).OnMouseDown.Remove(this.MouseDown);
-				((GUIBase) ide).OnMouseDown.DoEveryTime(this.MouseDown);
+				ide.OnMouseDown.Remove(this.MouseDown);
+				ide.OnMouseDown.DoEveryTime(this.MouseDown);
 				
 				// The shortcut is registered once per plugin instance and unregistered when the
 				// panel it was bound to is destroyed, so the next Setup registers it again.
@@ -108,7 +108,7 @@ namespace DalroMex.Feather.GUI.Gutter
 						KeyboardShortcutManager.RegisterShortcut(sc);
 						this.QuickFixMenuShortcut = sc;
 						
-						((GUIBase) ide).OnDestroyed.DoOnce(_ =>
+						ide.OnDestroyed.DoOnce(_ =>
 						{
 							KeyboardShortcutManager.UnregisterShortcut(this.QuickFixMenuShortcut);
 							this.QuickFixMenuShortcut = null;

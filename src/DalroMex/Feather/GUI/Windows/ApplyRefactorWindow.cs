@@ -32,7 +32,7 @@ namespace DalroMex.Feather.GUI.Windows
     {
       if (oldVariable == null)
         throw new ArgumentNullException(nameof (oldVariable));
-      LayoutManager.AddLayout((IGadget) this, LayoutManager.RetrieveLayoutID("RefactorDialog"));
+      LayoutManager.AddLayout(this, LayoutManager.RetrieveLayoutID("RefactorDialog"));
       this.LayoutCreated();
       this.LocaliseTitle = "Feather_RefactorDialog_Title";
       this.AcceptButtonID = "ButtonApply";
@@ -40,7 +40,7 @@ namespace DalroMex.Feather.GUI.Windows
       this.Width = new GUIAlignmentInput(360f, eGUIAlignmentMode.Absolute, true);
       this.Height = new GUIAlignmentInput(150f, eGUIAlignmentMode.Absolute, true);
       // The label shows the old name even after the user edits the text box.
-      this.LabelOldIdentifier.Caption = Language.GetString("Feather_RefactorDialog_Content1", (object) oldVariable.Identifier);
+      this.LabelOldIdentifier.Caption = Language.GetString("Feather_RefactorDialog_Content1", oldVariable.Identifier);
       this.ButtonApply.OnButtonClick.DoEveryTime(new ButtonClick(this.ButtonApply_OnClick));
       this.ButtonCancel.OnButtonClick.DoEveryTime(new ButtonClick(this.ButtonCancel_OnClick));
       // Escape is handled both in the text box and on the window, so it cancels whichever has
@@ -57,7 +57,7 @@ namespace DalroMex.Feather.GUI.Windows
       string text = this.TextBoxNewIdentifier.Text;
       // The rewrite runs in the background, so the resource rename below happens before the
       // scripts are rewritten.
-      FeatherRuntime.Rewriter.ApplyToAll((RewriteVisitor) new RenameIdentifierRewriter(this.oldVariable, text));
+      FeatherRuntime.Rewriter.ApplyToAll(new RenameIdentifierRewriter(this.oldVariable, text));
       // For a resource, the project resource named by the old identifier is renamed as well, so
       // scripts and asset keep the same name.
       if (this.oldVariable.Type.Type == eGmlType.Resource)
@@ -71,7 +71,7 @@ namespace DalroMex.Feather.GUI.Windows
       this.Close(eWindowCloseReason.ByKeyboard);
       // Focus goes back to the parent after the window has closed, either at once on the main
       // thread or on the next frame.
-      UiDispatcher.Invoke((UiDispatcher.DispatchDelegate) (() => FeatherModule.Instance.Ide.WindowManager.SetFocus(this.parent, true, false, false)));
+      UiDispatcher.Invoke(() => FeatherModule.Instance.Ide.WindowManager.SetFocus(this.parent, true, false, false));
     }
 
     private void ButtonCancel_OnClick()
@@ -94,10 +94,10 @@ namespace DalroMex.Feather.GUI.Windows
       if (variable == null)
         throw new ArgumentNullException(nameof (variable));
       ApplyRefactorWindow applyRefactorWindow = new ApplyRefactorWindow(variable);
-      FeatherModule.Instance.Ide.WindowManager.AddWindow((GUIBase) applyRefactorWindow, false, false);
-      FeatherModule.Instance.Ide.WindowManager.SetFocus((GUIBase) applyRefactorWindow, true, false, false);
+      FeatherModule.Instance.Ide.WindowManager.AddWindow(applyRefactorWindow, false, false);
+      FeatherModule.Instance.Ide.WindowManager.SetFocus(applyRefactorWindow, true, false, false);
       // The text box is focused last so typing goes straight into the new name.
-      FeatherModule.Instance.Ide.WindowManager.SetFocus((GUIBase) applyRefactorWindow.TextBoxNewIdentifier, true, false, false);
+      FeatherModule.Instance.Ide.WindowManager.SetFocus(applyRefactorWindow.TextBoxNewIdentifier, true, false, false);
     }
   }
 }

@@ -447,7 +447,7 @@ namespace DalroMex.Feather.GUI.Windows
             messageListBox.Refresh(true);
 
             // notify GUI to refresh itself, without this the above would only take effect when the focus onto it
-            UiDispatcher.Invoke((UiDispatcher.DispatchDelegate)delegate
+            UiDispatcher.Invoke(delegate
             {
                 messageListBox.DirtyLayout();
 

@@ -52,7 +52,7 @@ namespace DalroMex.Feather.GUI.Windows
                     result.subresource = e;
                     string name = EventNames.GetShortName(e, out string prefix, out string str);
                     string name2 = string.Format((string.IsNullOrEmpty(prefix) ? "" : Language.GetString(prefix) + " ") + Language.GetString(name), str ?? string.Empty);
-                    result.name = ((SolbeTec.Resources.ResourceBase)gmObject).name + "-" + name2;
+                    result.name = gmObject.name + "-" + name2;
                     result.script = e.adapter<GMEventAdapter>().GetCodePath(default);
                 }
                 else if ((resource.parent as GMTimeline ?? resource.parent?.parent as GMTimeline) is GMTimeline gmTimeline) // timeline event
@@ -61,13 +61,13 @@ namespace DalroMex.Feather.GUI.Windows
                     result.type = ResultType.timelineMoment;
                     result.resource = gmTimeline;
                     result.subresource = e;
-                    result.name = ((SolbeTec.Resources.ResourceBase)gmTimeline).name + "-moment(" + e.eventNum + ")";
+                    result.name = gmTimeline.name + "-moment(" + e.eventNum + ")";
                     result.script = e.adapter<GMEventAdapter>().GetCodePath(default);
                 }
                 else if (resource is GMRoom gmRoom) // room creation
                 {
                     result.type = ResultType.roomCreation;
-                    result.resource = (resource);
+                    result.resource = resource;
                     result.name = gmRoom.name;
                     result.script = gmRoom.adapter<GMRoomAdapter>().GetCreationCodePath(default);
                 }
@@ -83,9 +83,9 @@ namespace DalroMex.Feather.GUI.Windows
                 else if (resource is GMScript) // function
                 {
                     result.type = ResultType.function;
-                    result.resource = (resource);
-                    result.name = ((SolbeTec.Resources.ResourceBase)resource).name;
-                    result.script = ((SolbeTec.Resources.ResourceBase)resource).adapter<SolbeTec.Resources.GMScriptAdapter>().GetScriptPath((string)null);
+                    result.resource = resource;
+                    result.name = resource.name;
+                    result.script = resource.adapter<GMScriptAdapter>().GetScriptPath(null);
                 }
                 else
                 {

@@ -957,7 +957,7 @@ namespace SolbeTec.Plugins.MiscPlugins.Feather.GUI.Gutter
                         param.Name,
                         param.Type,
                         param.Optional,
-                        (string) null,
+                        null,
                         param.Description
                     ));
                 }
@@ -1330,7 +1330,7 @@ namespace SolbeTec.Plugins.MiscPlugins.Feather.GUI.Gutter
                 }
                 family.Caption = res.fontName;
                 style.Caption = res.styleName;
-                size.Caption = (string)$"{(int)res.size}";
+                size.Caption = $"{(int)res.size}";
                 
                 meta.Attach();
             }
