@@ -26,7 +26,7 @@ public sealed class MessagesListBox : GUIBase {
 
 	private const int RowMargin = 8;
 	private static readonly Dictionary<LintType, TextureRef> Icons;
-	private static readonly rect BpArea;
+	private static readonly rect BackPlateArea;
 	private static readonly Dictionary<ResourceBase, ResourceIcon> ResourceIcons;
 
 	static MessagesListBox() {
@@ -35,7 +35,7 @@ public sealed class MessagesListBox : GUIBase {
 			{ LintType.Warning, LoadTexture("${current_skin}", "Images", "Feather", "LintWarn.png") },
 			{ LintType.Suggestion, LoadTexture("${current_skin}", "Images", "Feather", "LintSuggestion.png") }
 		};
-		BpArea = new rect();
+		BackPlateArea = new rect();
 		ResourceIcons = new Dictionary<ResourceBase, ResourceIcon>();
 	}
 
@@ -288,14 +288,14 @@ public sealed class MessagesListBox : GUIBase {
 				selectedMessages.Clear();
 			}
 			
-			LintMessage clicked = GetMouseOverGadget(mouseX, mouseY);
+			LintMessage clicked = GetMouseOverMessage(mouseX, mouseY);
 			if (clicked != null) {
 				selectedMessages.Add(clicked);
 			}
 			DirtyLayout();
 		}
 		else if (buttons.HasFlag(eMouseButtons.Right)) {
-			LintMessage message = GetMouseOverGadget(mouseX, mouseY);
+			LintMessage message = GetMouseOverMessage(mouseX, mouseY);
 			// A right click replaces a single selection but adds to a multi-selection, so Copy in
 			// the menu can still act on several rows.
 			if (selectedMessages.Count == 1) {
@@ -310,27 +310,27 @@ public sealed class MessagesListBox : GUIBase {
 	}
 
 	private void HandleMouseOver(float mouseX, float mouseY, eMouseButtons buttons) {
-		LintMessage mouseOverGadget = GetMouseOverGadget(mouseX, mouseY);
-		if (mouseOverGadget != mouseOverMessage) {
-			mouseOverMessage = mouseOverGadget;
+		LintMessage message = GetMouseOverMessage(mouseX, mouseY);
+		if (message != mouseOverMessage) {
+			mouseOverMessage = message;
 			DirtyLayout();
 		}
 	}
 
 	private void HandleMouseLeftDoubleClick(float mouseX, float mouseY, eMouseButtons buttons) {
-		LintMessage mouseOverGadget = GetMouseOverGadget(mouseX, mouseY);
-		if (mouseOverGadget != null) {
-			DocumentUtility.GoToToken(mouseOverGadget.StartToken);
+		LintMessage message = GetMouseOverMessage(mouseX, mouseY);
+		if (message != null) {
+			DocumentUtility.GoToToken(message.StartToken);
 			if (!KeyboardManager.IsKeyDown(Key.LeftControl) && !KeyboardManager.IsKeyDown(Key.RightControl)) {
 				selectedMessages.Clear();
 			}
 			
-			selectedMessages.Add(mouseOverGadget);
+			selectedMessages.Add(message);
 			DirtyLayout();
 		}
 	}
 
-	private LintMessage GetMouseOverGadget(float mouseX, float mouseY) {
+	private LintMessage GetMouseOverMessage(float mouseX, float mouseY) {
 		// Uses the window's current mouse Y, not the mouseY argument. The row index is the offset
 		// from the top of the content area divided by the row pitch. For example, with a 16 px
 		// font the pitch is 24, so an offset of 50 gives row 2. A negative offset or an index past
@@ -362,18 +362,18 @@ public sealed class MessagesListBox : GUIBase {
 		float top = scrollPanel.VerticalScrollValue;
 		float bottom = top + scrollPanel.VerticalPageSize;
 		float height = Font.GetHeight() + RowMargin;
-		float left_0 = headerGrid[1, 0].Left.value + 6;
-		float left_1 = headerGrid[2, 0].Left.value + 6;
-		float left_2 = headerGrid[3, 0].Left.value + 6;
-		float left_3 = headerGrid[4, 0].Left.value + 6;
-		float left_4 = headerGrid[5, 0].Left.value + 6;
+		float codeLeft = headerGrid[1, 0].Left.value + 6;
+		float contentLeft = headerGrid[2, 0].Left.value + 6;
+		float resourceLeft = headerGrid[3, 0].Left.value + 6;
+		float lineLeft = headerGrid[4, 0].Left.value + 6;
+		float columnLeft = headerGrid[5, 0].Left.value + 6;
 		lock (padLock) {
 			// Only rows between the scroll top and bottom are drawn, widened by one row on each
 			// side. This covers partially visible rows that integer division would cut off. For
 			// example, top 50 with pitch 24 gives row 2, so drawing starts at row 1.
 			int start = Math.Max(0, (int) (top / height) - 1);
 			int end = Math.Min(messages.Count, (int) (bottom / height) + 1);
-			for (int i = start; i < end && i < end; i++) {
+			for (int i = start; i < end; i++) {
 				float pos = i * height;
 				LintMessage message = messages[i];
 				// Rows from the widened range that fall fully outside the visible band are
@@ -395,43 +395,43 @@ public sealed class MessagesListBox : GUIBase {
 
 				float lineTop = pos + 4;
 				RenderTexture(Icons[message.Type], contentArea.left + 8, lineTop, color: Colour.White);
-				float left_0_w = TextRenderer.DrawOrderedText(message.Code, left_0, lineTop, Font, eFontAlign.Left, eFontAlign.Middle, ContentColour);
+				float codeWidth = TextRenderer.DrawOrderedText(message.Code, codeLeft, lineTop, Font, eFontAlign.Left, eFontAlign.Middle, ContentColour);
 				// When a column's text is wider than its slot, a plate in the row colour is drawn
 				// from the next column's edge (less 18 px) to the right edge. This hides the
 				// overflow, so the next column's text is drawn over a plain background.
-				RenderBackPlate(left_0_w, height, pos, left_0, left_1 - 18, contentArea.right, color);
-				float left_1_w = TextRenderer.DrawOrderedText(message.Content, left_1, lineTop, Font, eFontAlign.Left, eFontAlign.Middle, ContentColour);
-				RenderBackPlate(left_1_w, height, pos, left_1, left_2 - 18, contentArea.right, color);
+				RenderBackPlate(codeWidth, height, pos, codeLeft, contentLeft - 18, contentArea.right, color);
+				float contentWidth = TextRenderer.DrawOrderedText(message.Content, contentLeft, lineTop, Font, eFontAlign.Left, eFontAlign.Middle, ContentColour);
+				RenderBackPlate(contentWidth, height, pos, contentLeft, resourceLeft - 18, contentArea.right, color);
 				if (TryGetOrCreateIconForResource(message.StartToken.Resource, out TextureRef texture, out irect region)) {
-					int width;
-					int height2;
+					int iconWidth;
+					int iconHeight;
 					int xOffset;
 					int yOffset;
 					// The resource icon is fitted into a 16 px square, keeping its aspect ratio
 					// and centring it on the short side. For example, a 32x64 region draws as 8x16
 					// with an x offset of 4.
 					if (region.w < region.h) {
-						width = (int) ((float) region.w / region.h * 16f);
-						height2 = 16;
-						xOffset = (16 - width) / 2;
+						iconWidth = (int) ((float) region.w / region.h * 16f);
+						iconHeight = 16;
+						xOffset = (16 - iconWidth) / 2;
 						yOffset = 0;
 					}
 					else {
-						width = 16;
-						height2 = (int) ((float) region.h / region.w * 16f);
+						iconWidth = 16;
+						iconHeight = (int) ((float) region.h / region.w * 16f);
 						xOffset = 0;
-						yOffset = (16 - height2) / 2;
+						yOffset = (16 - iconHeight) / 2;
 					}
 
-					RenderTexture(texture, left_2 + xOffset, lineTop + yOffset, width, height2, region, StyleManager.DefaultFontIconColour);
+					RenderTexture(texture, resourceLeft + xOffset, lineTop + yOffset, iconWidth, iconHeight, region, StyleManager.DefaultFontIconColour);
 				}
 				// The resource name starts one row height plus 4 px past the column edge, leaving
 				// room for the 16 px icon.
-				float left_3_w = TextRenderer.DrawOrderedText(message.ResourceName, left_2 + height + 4, lineTop, Font, eFontAlign.Left, eFontAlign.Middle, ContentColour);
-				RenderBackPlate(left_3_w, height, pos, left_2 + height + 4, left_3 - 18, contentArea.right, color);
-				float left_4_w = TextRenderer.DrawOrderedText(message.StartToken.Line.ToString(), left_3, lineTop, Font, eFontAlign.Left, eFontAlign.Middle, ContentColour);
-				RenderBackPlate(left_4_w, height, pos, left_3, left_4 - 18, contentArea.right, color);
-				TextRenderer.DrawOrderedText(message.StartToken.Column.ToString(), left_4, lineTop, Font, eFontAlign.Left, eFontAlign.Middle, ContentColour);
+				float resourceWidth = TextRenderer.DrawOrderedText(message.ResourceName, resourceLeft + height + 4, lineTop, Font, eFontAlign.Left, eFontAlign.Middle, ContentColour);
+				RenderBackPlate(resourceWidth, height, pos, resourceLeft + height + 4, lineLeft - 18, contentArea.right, color);
+				float lineWidth = TextRenderer.DrawOrderedText(message.StartToken.Line.ToString(), lineLeft, lineTop, Font, eFontAlign.Left, eFontAlign.Middle, ContentColour);
+				RenderBackPlate(lineWidth, height, pos, lineLeft, columnLeft - 18, contentArea.right, color);
+				TextRenderer.DrawOrderedText(message.StartToken.Column.ToString(), columnLeft, lineTop, Font, eFontAlign.Left, eFontAlign.Middle, ContentColour);
 			}
 		}
 	}
@@ -530,19 +530,19 @@ public sealed class MessagesListBox : GUIBase {
 		menu.ActivateMenuAtMousePos(this);
 	}
 	
-	private static void RenderBackPlate(float width, float height, float top, float aLeft, float bLeft, float cLeft, Colour backColor) {
+	private static void RenderBackPlate(float width, float height, float top, float textLeft, float plateLeft, float plateRight, Colour backColor) {
 		// No plate is needed when the text fits between its column edge and the next boundary.
-		if (width <= bLeft - aLeft) {
+		if (width <= plateLeft - textLeft) {
 			return;
 		}
 
-		// BpArea is one shared static rect reused for each plate, so this method must only run
+		// BackPlateArea is one shared static rect reused for each plate, so this method must only run
 		// from the render thread.
-		BpArea.left = bLeft;
-		BpArea.w = cLeft - bLeft;
-		BpArea.top = top;
-		BpArea.h = height;
-		TextRenderer.DrawRect(BpArea, backColor);
+		BackPlateArea.left = plateLeft;
+		BackPlateArea.w = plateRight - plateLeft;
+		BackPlateArea.top = top;
+		BackPlateArea.h = height;
+		TextRenderer.DrawRect(BackPlateArea, backColor);
 	}
 	
 	private static void RenderTexture(TextureRef texture, float x, float y, float? width = null, float? height = null, irect region = null, Colour color = default) {
@@ -614,8 +614,7 @@ public sealed class MessagesListBox : GUIBase {
 				break;
 			case LintMessageSortBy.Message:
 				messages.Sort((x, y) => {
-					int r = 0;
-					r = string.Compare(x.Content, y.Content, StringComparison.InvariantCulture);
+					int r = string.Compare(x.Content, y.Content, StringComparison.InvariantCulture);
 					r = r != 0 ? r : string.CompareOrdinal(x.ResourceName, y.ResourceName);
 					r = r != 0 ? r : x.StartToken.Line.CompareTo(y.StartToken.Line);
 					r = r != 0 ? r : x.StartToken.Column.CompareTo(y.StartToken.Column);
@@ -625,8 +624,7 @@ public sealed class MessagesListBox : GUIBase {
 				break;
 			case LintMessageSortBy.MessageDescending:
 				messages.Sort((x, y) => {
-					int r = 0;
-					r = string.Compare(y.Content, x.Content, StringComparison.InvariantCulture);
+					int r = string.Compare(y.Content, x.Content, StringComparison.InvariantCulture);
 					r = r != 0 ? r : string.CompareOrdinal(x.ResourceName, y.ResourceName);
 					r = r != 0 ? r : x.StartToken.Line.CompareTo(y.StartToken.Line);
 					r = r != 0 ? r : x.StartToken.Column.CompareTo(y.StartToken.Column);
