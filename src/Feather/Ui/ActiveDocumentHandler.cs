@@ -92,16 +92,16 @@ namespace Feather.Ui
         /// <summary>
         /// Returns null when no editor document exists for the resource.
         /// </summary>
-        public static ActiveDocumentHandler? TryCreate(ResourceBase controller)
+        public static ActiveDocumentHandler? TryCreate(ResourceBase resource)
         {
-            Document document = TextEditorManager.TheCodeEditor.GetDocument(controller);
+            Document document = TextEditorManager.TheCodeEditor.GetDocument(resource);
 
             if (document == null)
             {
                 return null;
             }
 
-            return new ActiveDocumentHandler(controller, document);
+            return new ActiveDocumentHandler(resource, document);
         }
     }
 }

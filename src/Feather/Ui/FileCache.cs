@@ -148,26 +148,26 @@ namespace Feather.Ui
         /// </summary>
         private static void HandleOnFilesChanged(IReadOnlyList<string> changed, IReadOnlyList<string> deleted)
         {
-            foreach (string removed in changed)
+            foreach (string changedPath in changed)
             {
-                if (PathCache.TryGetValue(removed, out ResourceBase changedResource))
+                if (PathCache.TryGetValue(changedPath, out ResourceBase changedResource))
                     Cache.Remove(changedResource);
             }
 
-            foreach (string delete in deleted)
+            foreach (string deletedPath in deleted)
             {
-                if (PathCache.TryGetValue(delete, out ResourceBase deletedResource))
+                if (PathCache.TryGetValue(deletedPath, out ResourceBase deletedResource))
                     Cache.Remove(deletedResource);
             }
 
-            foreach (string rename in changed)
+            foreach (string changedPath in changed)
             {
-                PathCache.Remove(rename);
+                PathCache.Remove(changedPath);
             }
 
-            foreach (string delete in deleted)
+            foreach (string deletedPath in deleted)
             {
-                PathCache.Remove(delete);
+                PathCache.Remove(deletedPath);
             }
         }
     }

@@ -72,9 +72,9 @@ namespace Feather.Ui
             FileCache.Remove(Resource);
         }
 
-        public static InactiveDocumentHandler TryCreate(ResourceBase controller)
+        public static InactiveDocumentHandler TryCreate(ResourceBase resource)
         {
-            return new InactiveDocumentHandler(controller);
+            return new InactiveDocumentHandler(resource);
         }
 
         [DllImport("Shlwapi.dll", CharSet = CharSet.Auto, SetLastError = true)]

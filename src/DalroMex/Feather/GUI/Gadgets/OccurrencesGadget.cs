@@ -169,13 +169,11 @@ namespace DalroMex.Feather.GUI.Gadgets
 
             if (searchResults.Count > 0)
             {
-                FeatherModule module = FeatherModule.Instance;
-
                 Active = new OccurrencesGadget(target, searchResults);
 
                 // The bar is attached to the current workspace's tab panel, or to its first child
                 // window if there is one.
-                var menuClient = module.Ide.WindowManager.CurrentWorkspace.TabPanel;
+                var menuClient = FeatherModule.Instance.Ide.WindowManager.CurrentWorkspace.TabPanel;
 
                 //If we have any sub-clients in the workspace, add it as a gadget to the first window. Else, if we only have one window, add it to that
                 if (menuClient.ChildWindows.Count > 0)

@@ -267,24 +267,24 @@ namespace DalroMex.Feather.GUI.Gutter
 						currentLineLen = length;
 
 				 	float rowBegin = doc.CharPosToDisplayX(currentLinePos             , line      , true);
-				 	float mrl      = aleft + rowBegin;
-				 	float mrt      = atop + lineHeight * indexLine;
+				 	float segmentLeft = aleft + rowBegin;
+				 	float segmentTop = atop + lineHeight * indexLine;
 
 				 	float width    = doc.CharPosToDisplayX(currentLinePos + currentLineLen, line, true) - rowBegin;
 				 	float height   = lineHeight - 1f;
 
 				 	// Segments lying entirely left of aright are not drawn; a segment crossing it
 				 	// is moved to start at aright.
-				 	if (mrl + width > aright)
+				 	if (segmentLeft + width > aright)
 				 	{
-				 		if (mrl < aright)
+				 		if (segmentLeft < aright)
 				 		{
-				 			float realOffset = aright - mrl;
-				 			mrl   += realOffset;
+				 			float realOffset = aright - segmentLeft;
+				 			segmentLeft += realOffset;
 				 			width  = width > realOffset ? width - realOffset : 0;
 				 		}
 
-				 		DrawSquigglyUnderline(mrl, mrt + height, width, lintTypeColors [ message.Type ]);
+				 		DrawSquigglyUnderline(segmentLeft, segmentTop + height, width, lintTypeColors [ message.Type ]);
 				 	}
 
 				 	indexLine++;

@@ -88,13 +88,13 @@ namespace DalroMex.Feather.GUI.Gutter
 			
 			// Handlers are removed before being added so repeated Setup calls on the same panel
 			// never register them twice.
-			if (view.Viewer is TextEditorPanel ide)
+			if (view.Viewer is TextEditorPanel editorPanel)
 			{
-				ide.OnMouseMove.Remove(this.MouseMove);
-				ide.OnMouseMove.DoEveryTime(this.MouseMove);
+				editorPanel.OnMouseMove.Remove(this.MouseMove);
+				editorPanel.OnMouseMove.DoEveryTime(this.MouseMove);
 				
-				ide.OnMouseDown.Remove(this.MouseDown);
-				ide.OnMouseDown.DoEveryTime(this.MouseDown);
+				editorPanel.OnMouseDown.Remove(this.MouseDown);
+				editorPanel.OnMouseDown.DoEveryTime(this.MouseDown);
 				
 				// The shortcut is registered once per plugin instance and unregistered when the
 				// panel it was bound to is destroyed, so the next Setup registers it again.
@@ -103,12 +103,12 @@ namespace DalroMex.Feather.GUI.Gutter
 					var hk = KeyboardShortcutManager.GetHotkeyByName("Open QuickFix Menu");
 					if (hk != null)
 					{
-						var sc = new GadgetShortcut(hk, () => Command.execute("feather_open_quickfix_menu"), ide);
+						var sc = new GadgetShortcut(hk, () => Command.execute("feather_open_quickfix_menu"), editorPanel);
 						
 						KeyboardShortcutManager.RegisterShortcut(sc);
 						this.QuickFixMenuShortcut = sc;
 						
-						ide.OnDestroyed.DoOnce(_ =>
+						editorPanel.OnDestroyed.DoOnce(_ =>
 						{
 							KeyboardShortcutManager.UnregisterShortcut(this.QuickFixMenuShortcut);
 							this.QuickFixMenuShortcut = null;
@@ -135,12 +135,12 @@ namespace DalroMex.Feather.GUI.Gutter
 			// line being rendered.
 			if (view.CursorPos.Line == firstAction.Line && lineIdx == firstAction.Line)
 			{
-				if (view.Viewer is TextEditorPanel tef)
+				if (view.Viewer is TextEditorPanel editorPanel)
 				{
 					// Records the desktop position just below and right of the icon so the menu
 					// opened from the keyboard appears at the marker rather than the mouse.
-					this.menuX = (int) tef.AbsoluteContentRect.x + (int) fullLineArea.x + 16;
-					this.menuY = (int) tef.AbsoluteContentRect.y + (int) fullLineArea.y + 18;
+					this.menuX = (int) editorPanel.AbsoluteContentRect.x + (int) fullLineArea.x + 16;
+					this.menuY = (int) editorPanel.AbsoluteContentRect.y + (int) fullLineArea.y + 18;
 				}
 				
 				Scene.DrawTexturedQuad(this.featherIcon, new point(fullLineArea.x + 16, fullLineArea.y), null);
@@ -160,14 +160,14 @@ namespace DalroMex.Feather.GUI.Gutter
 				return;
 			}
 			
-			if (!(this.currentView.Viewer is TextEditorPanel tef))
+			if (!(this.currentView.Viewer is TextEditorPanel editorPanel))
 				return;
 			
 			this.isHovering = false;
 			
 			// thanks to the `MouseMove` API being awful we have to convert their coords to something sane ourselves
-			var gutterArea  = tef.Layout.GetRelativeAreaRect(2);
-			var contentArea = tef.RelativeContentRect;
+			var gutterArea  = editorPanel.Layout.GetRelativeAreaRect(2);
+			var contentArea = editorPanel.RelativeContentRect;
 			
 			var cursorPosX    = (int) Math.Floor(mouseX - gutterArea.x - contentArea.x);
 			var cursorPosY    = (int) Math.Floor(mouseY - gutterArea.y - contentArea.y);
@@ -176,7 +176,7 @@ namespace DalroMex.Feather.GUI.Gutter
 			if (cursorPosX >= this.left + 16 && cursorPosX <= this.left + 32)
 			{
 				// then we convert the full gutter's Y coord to an idx with `ClipPosToCursorPos` which accounts for folds
-				tef.ClipPosToCursorPos(cursorPosX, cursorPosY, out _, out var cursorPosLine, null);
+				editorPanel.ClipPosToCursorPos(cursorPosX, cursorPosY, out _, out var cursorPosLine, null);
 				
 				// and show tooltips only for the current cursor pos
 				if (cursorPosLine == this.currentView.CursorPos.Line)
@@ -224,11 +224,11 @@ namespace DalroMex.Feather.GUI.Gutter
 			if (this.currentView is null)
 				return;
 			
-			var tef   = this.currentView.Viewer as TextEditorPanel;
+			var editorPanel   = this.currentView.Viewer as TextEditorPanel;
 			
 			// there isn't a lot of way to generate complex structures without starting from an existing menu with children paths already associated with it
 			// so we need to keep track of all the children menu entries as well via this class
-			var rootEntry = new KeyboardContextMenu(tef);
+			var rootEntry = new KeyboardContextMenu(editorPanel);
 			var rootTracking = new MenuTracking(rootEntry);
 			
 			var buffer = new StringBuilder(64);
@@ -316,7 +316,7 @@ namespace DalroMex.Feather.GUI.Gutter
 				return;
 			
 			// then show the context menu if there isn't one already
-			rootEntry.ActivateMenuAtDesktopPos(this.menuX, this.menuY, tef);
+			rootEntry.ActivateMenuAtDesktopPos(this.menuX, this.menuY, editorPanel);
 		}
 		
 		/// <summary>

@@ -59,12 +59,12 @@ namespace DalroMex.Feather.GUI.Intellisense
 				if (codeCompletion == null)
 					return;
 
-				object dummy = codeCompletion.GetValue(TextEditorManager.TheCodeEditor);
-				FieldInfo iSProvider = dummy.GetType().GetField("m_ISProvider", BindingFlags.Instance | BindingFlags.NonPublic);
+				object codeCompletionObject = codeCompletion.GetValue(TextEditorManager.TheCodeEditor);
+				FieldInfo iSProvider = codeCompletionObject.GetType().GetField("m_ISProvider", BindingFlags.Instance | BindingFlags.NonPublic);
 				if (iSProvider == null)
 					return;
 
-				iSProvider.SetValue(dummy, provider);
+				iSProvider.SetValue(codeCompletionObject, provider);
 			}
 
 			// swallow all exceptions regardless, 100% crash prevention
@@ -82,11 +82,11 @@ namespace DalroMex.Feather.GUI.Intellisense
 				Assembly asm = typeof(IIntellisenseProvider).Assembly;
 				Type simpleIntellisenseProviderType = asm.GetType("YYCodeEditor.SimpleISProvider");
 
-				var getConstructor = simpleIntellisenseProviderType.GetConstructor(Type.EmptyTypes);
-				if (getConstructor == null)
+				var constructor = simpleIntellisenseProviderType.GetConstructor(Type.EmptyTypes);
+				if (constructor == null)
 					return null;
 
-				return (IIntellisenseProvider)getConstructor.Invoke(null);
+				return (IIntellisenseProvider)constructor.Invoke(null);
 			}
 
 			// swallow all exceptions regardless, 100% crash prevention

@@ -51,8 +51,8 @@ namespace DalroMex.Feather.GUI.Windows
                     result.resource = gmObject;
                     result.subresource = e;
                     string name = EventNames.GetShortName(e, out string prefix, out string str);
-                    string name2 = string.Format((string.IsNullOrEmpty(prefix) ? "" : Language.GetString(prefix) + " ") + Language.GetString(name), str ?? string.Empty);
-                    result.name = gmObject.name + "-" + name2;
+                    string eventName = string.Format((string.IsNullOrEmpty(prefix) ? "" : Language.GetString(prefix) + " ") + Language.GetString(name), str ?? string.Empty);
+                    result.name = gmObject.name + "-" + eventName;
                     result.script = e.adapter<GMEventAdapter>().GetCodePath(default);
                 }
                 else if ((resource.parent as GMTimeline ?? resource.parent?.parent as GMTimeline) is GMTimeline gmTimeline) // timeline event
@@ -74,9 +74,9 @@ namespace DalroMex.Feather.GUI.Windows
                 else if (resource is GMRInstance gmRInstance) // instance creation
                 {
                     // Instances are reported under their containing room. No name is set.
-                    GMRoom gmRoom2 = (GMRoom)resource.parent;
+                    GMRoom room = (GMRoom)resource.parent;
                     result.type = ResultType.instancePreCreationCode;
-                    result.resource = gmRoom2;
+                    result.resource = room;
                     result.subresource = gmRInstance;
                     result.script = gmRInstance.adapter<GMRInstanceAdapter>().GetCreationCodePath(default);
                 }

@@ -96,36 +96,36 @@ namespace DalroMex.Feather.GUI.Windows
 		{
 			// The column widths here must match the per-row GridLayouts in Add, or header labels
 			// drift from their row contents.
-			Grid gd = new Grid();
+			Grid grid = new Grid();
 
 			// column 0 left padding
-			gd.InsertColumn(0, new GridLayout(36f, eGridLayoutMode.PixelSpace));
+			grid.InsertColumn(0, new GridLayout(36f, eGridLayoutMode.PixelSpace));
 			// column 1 code
-			gd.InsertColumn(1, new GridLayout(64f, eGridLayoutMode.PixelSpace));
+			grid.InsertColumn(1, new GridLayout(64f, eGridLayoutMode.PixelSpace));
 			// column 2 message
-			gd.InsertColumn(2, new GridLayout(100f, eGridLayoutMode.Weight));
+			grid.InsertColumn(2, new GridLayout(100f, eGridLayoutMode.Weight));
 			// column 3 resource
-			gd.InsertColumn(3, new GridLayout(120f, eGridLayoutMode.PixelSpace));
+			grid.InsertColumn(3, new GridLayout(120f, eGridLayoutMode.PixelSpace));
 			// column 4 line
-			gd.InsertColumn(4, new GridLayout(48f, eGridLayoutMode.PixelSpace));
+			grid.InsertColumn(4, new GridLayout(48f, eGridLayoutMode.PixelSpace));
 			// column 5 column
-			gd.InsertColumn(5, new GridLayout(32f, eGridLayoutMode.PixelSpace));
+			grid.InsertColumn(5, new GridLayout(32f, eGridLayoutMode.PixelSpace));
 			// column 6 right padding
-			gd.InsertColumn(6, new GridLayout(16f, eGridLayoutMode.PixelSpace));
+			grid.InsertColumn(6, new GridLayout(16f, eGridLayoutMode.PixelSpace));
 
 			// no errors on this one
-			gd.AddGadget(new Label(""            ) { }, 0, 0, 1, 1);
-			gd.AddGadget(new Label("Code"        ) { StyleName = "basic_label" }, 0, 1, 1, 1);
-			gd.AddGadget(new Label("Message"     ) { StyleName = "basic_label" }, 0, 2, 1, 1);
-			gd.AddGadget(new Label("Resource"    ) { StyleName = "basic_label" }, 0, 3, 1, 1);
-			gd.AddGadget(new Label("Line"        ) { StyleName = "basic_label" }, 0, 4, 1, 1);
-			gd.AddGadget(new Label("Column"      ) { StyleName = "basic_label" }, 0, 5, 1, 1);
-			gd.AddGadget(new Label(""            ) { }, 0, 6, 1, 1);
+			grid.AddGadget(new Label(""            ) { }, 0, 0, 1, 1);
+			grid.AddGadget(new Label("Code"        ) { StyleName = "basic_label" }, 0, 1, 1, 1);
+			grid.AddGadget(new Label("Message"     ) { StyleName = "basic_label" }, 0, 2, 1, 1);
+			grid.AddGadget(new Label("Resource"    ) { StyleName = "basic_label" }, 0, 3, 1, 1);
+			grid.AddGadget(new Label("Line"        ) { StyleName = "basic_label" }, 0, 4, 1, 1);
+			grid.AddGadget(new Label("Column"      ) { StyleName = "basic_label" }, 0, 5, 1, 1);
+			grid.AddGadget(new Label(""            ) { }, 0, 6, 1, 1);
 
-			gd.Height      = new GUIAlignmentInput(24, eGUIAlignmentMode.PixelSpace, true);
-			gd.Width       = new GUIAlignmentInput(100, eGUIAlignmentMode.RelativeSize);
+			grid.Height      = new GUIAlignmentInput(24, eGUIAlignmentMode.PixelSpace, true);
+			grid.Width       = new GUIAlignmentInput(100, eGUIAlignmentMode.RelativeSize);
 
-			return gd;
+			return grid;
 		}
 
 		private readonly Dictionary<LintType, string> lintIcons = new Dictionary<LintType, string>
@@ -184,9 +184,9 @@ namespace DalroMex.Feather.GUI.Windows
 		{
 			// The window is added hidden and unmodal, then focused, so it is shown through
 			// SetFocus.
-			RewriteFailedWindow result = new RewriteFailedWindow(messages);
-			FeatherModule.Instance.Ide.WindowManager.AddWindow(result, showOnAdd: false, setModal: false);
-			FeatherModule.Instance.Ide.WindowManager.SetFocus(result, true, false, false);
+			RewriteFailedWindow window = new RewriteFailedWindow(messages);
+			FeatherModule.Instance.Ide.WindowManager.AddWindow(window, showOnAdd: false, setModal: false);
+			FeatherModule.Instance.Ide.WindowManager.SetFocus(window, true, false, false);
 		}
 	}
 }
