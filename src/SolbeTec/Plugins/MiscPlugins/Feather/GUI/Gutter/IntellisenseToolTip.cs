@@ -373,18 +373,15 @@ namespace SolbeTec.Plugins.MiscPlugins.Feather.GUI.Gutter
                     int r = rgb.red, g = rgb.green, b = rgb.blue;
                     
                     HSV hsv = ColourHelper.RgbToHsv(rgb.redf, rgb.greenf, rgb.bluef);
-                    float hue = hsv.hue;
-                    float saturation = hsv.saturation;
-                    float value = hsv.value;
 
                     colourPreview.BackgroundColor = rgb;
                     colourHex.Caption = $"#{ByteToHex(r)}{ByteToHex(g)}{ByteToHex(b)}";
                     colourRed.Caption = $"{r}";
                     colourGreen.Caption = $"{g}";
                     colourBlue.Caption = $"{b}";
-                    colourHue.Caption = $"{SFloat(hue)}°";
-                    colourSaturation.Caption = $"{SFloat(saturation)}%";
-                    colourValue.Caption = $"{SFloat(value)}%";
+                    colourHue.Caption = $"{FormatFloat(hsv.hue)}°";
+                    colourSaturation.Caption = $"{FormatFloat(hsv.saturation)}%";
+                    colourValue.Caption = $"{FormatFloat(hsv.value)}%";
                     
                     Attach();
                 }
@@ -402,22 +399,18 @@ namespace SolbeTec.Plugins.MiscPlugins.Feather.GUI.Gutter
                     
                     try
                     {
-                        string rs, gs, bs;
                         // A 6-character code is read from index 0. Anything longer is assumed to
                         // have a one-character prefix such as "#". For example, "#ff8000" gives
                         // 255, 128, 0. Characters after the sixth hex digit are ignored.
                         int offset = code.Length == 6 ? 0 : 1;
                       
-                        rs = code.Substring(offset, 2);
-                        int r = Convert.ToInt32(rs, 16);
+                        int r = Convert.ToInt32(code.Substring(offset, 2), 16);
                         offset += 2;
 
-                        gs = code.Substring(offset, 2);
-                        int g = Convert.ToInt32(gs, 16);
+                        int g = Convert.ToInt32(code.Substring(offset, 2), 16);
                         offset += 2;
 
-                        bs = code.Substring(offset, 2);
-                        int b = Convert.ToInt32(bs, 16);
+                        int b = Convert.ToInt32(code.Substring(offset, 2), 16);
 
                         this.AttachColour(new Colour(r, g, b));
                     }
@@ -453,7 +446,7 @@ namespace SolbeTec.Plugins.MiscPlugins.Feather.GUI.Gutter
                     return hex;
                 }
                 
-                private static string SFloat(float n)
+                private static string FormatFloat(float n)
                 {
                     // One decimal place at most, with no trailing zero. For example, 12.345 gives
                     // "12.3" and 50 gives "50".
@@ -586,7 +579,7 @@ namespace SolbeTec.Plugins.MiscPlugins.Feather.GUI.Gutter
                 StackPanel line = null;
                 Colour varNameColour = null;
                 bool lookingForEnumVar = false;
-                int accum = 0;
+                int tokenStart = 0;
                 
                 for (int i = 0; i < signature.Length; i++)
                 {
@@ -596,7 +589,7 @@ namespace SolbeTec.Plugins.MiscPlugins.Feather.GUI.Gutter
                         line.StyleName = "feather_tooltip_signature_panel_horz";
                     }
 
-                    // A lone "\n", a lone "\r" and "\r\n" all end the current line. accum moves
+                    // A lone "\n", a lone "\r" and "\r\n" all end the current line. tokenStart moves
                     // past the break so the next token starts on the new line.
                     if (signature[i] == '\n' ||
                         (signature[i] == '\r' && i + 1 < signature.Length && signature[i+1] == '\n') ||
@@ -607,7 +600,7 @@ namespace SolbeTec.Plugins.MiscPlugins.Feather.GUI.Gutter
                             i++;
                         lines.Add(line);
                         line = null;
-                        accum = i + 1;
+                        tokenStart = i + 1;
                         continue;
                     }
                     
@@ -642,48 +635,48 @@ namespace SolbeTec.Plugins.MiscPlugins.Feather.GUI.Gutter
                         if (i >= signature.Length) { i = signature.Length - 1; }
                     }
                     
-                    string ident = signature.Substring(accum, i - accum + 1);
-                    accum = i + 1;
+                    string ident = signature.Substring(tokenStart, i - tokenStart + 1);
+                    tokenStart = i + 1;
 
-                    Colour identCol = null;
+                    Colour identColour = null;
                     if (comment) {
-                        identCol = codeEditorColors.Comments.colour;
+                        identColour = codeEditorColors.Comments.colour;
                     }
                     
                     // Keywords are checked before the language spec, so a directive such as
                     // "#macro" always gets keyword colour even if the spec also knows the name.
                     if (IsKeyword(ident))
                     {
-                        identCol = codeEditorColors.Keywords.colour;
+                        identColour = codeEditorColors.Keywords.colour;
                     }
                     else
                     {
                         if (LanguageSpec.Spec.TryGetConstant(ident, out _))
                         {
-                            identCol = codeEditorColors.Constants.colour;
+                            identColour = codeEditorColors.Constants.colour;
                         }
                         else if (LanguageSpec.Spec.TryGetFunction(ident, out _))
                         {
-                            identCol = codeEditorColors.ScriptNames.colour;
+                            identColour = codeEditorColors.ScriptNames.colour;
                         }
                         else if (LanguageSpec.Spec.TryGetVariable(ident, out _))
                         {
-                            identCol = codeEditorColors.BuiltinVariables.colour;
+                            identColour = codeEditorColors.BuiltinVariables.colour;
                         }
                         else if (IsTypeName(ident))
                         {
-                            identCol = codeEditorColors.Functions.colour;
+                            identColour = codeEditorColors.Functions.colour;
                         }
                         else if (ident.Length > 0 &&
                                  (Char.IsLetter(ident[0]) || ident[0] == '_'))
                         {
-                            identCol = codeEditorColors.ObjectVariables.colour;
+                            identColour = codeEditorColors.ObjectVariables.colour;
                         }
                     }
      
-                    if (identCol == null)
+                    if (identColour == null)
                     {
-                        identCol = (ident == "{" || ident == "}")
+                        identColour = (ident == "{" || ident == "}")
                             ? codeEditorColors.Braces.colour
                             : codeEditorColors.NormalText.colour;
                         
@@ -704,12 +697,12 @@ namespace SolbeTec.Plugins.MiscPlugins.Feather.GUI.Gutter
                     }
                     else if (varNameColour != null)
                     {
-                        identCol = varNameColour;
+                        identColour = varNameColour;
                         varNameColour = null;
                     }
                     else if (lookingForEnumVar)
                     {
-                        identCol = codeEditorColors.EnumEntries.colour;
+                        identColour = codeEditorColors.EnumEntries.colour;
                     }
                     
                     if (ident == "global" || ident == "globalvar")
@@ -746,7 +739,7 @@ namespace SolbeTec.Plugins.MiscPlugins.Feather.GUI.Gutter
                     
                     line.AddChildGadget(new Label(ident)
                     {
-                        ContentColour = identCol,
+                        ContentColour = identColour,
                         FontBold = false,
                         StyleName = "feather_tooltip_label_sig_inner"
                     });
@@ -769,12 +762,12 @@ namespace SolbeTec.Plugins.MiscPlugins.Feather.GUI.Gutter
                 if (typeName is null) { throw new ArgumentNullException(nameof(typeName)); }
                 // Only the part before the first "<" or "." is checked. For example, "Array<Real>"
                 // tests "Array" and "Struct.Foo" tests "Struct". The enum parse ignores case.
-                int firstOpBrace = typeName.IndexOf('<');
-                int firstColon = typeName.IndexOf('.');
-                if (firstOpBrace < 0) { firstOpBrace = typeName.Length; }
-                if (firstColon < 0) { firstColon = typeName.Length; }
+                int firstAngleBracket = typeName.IndexOf('<');
+                int firstDot = typeName.IndexOf('.');
+                if (firstAngleBracket < 0) { firstAngleBracket = typeName.Length; }
+                if (firstDot < 0) { firstDot = typeName.Length; }
 
-                int last = Math.Min(firstOpBrace, firstColon);
+                int last = Math.Min(firstAngleBracket, firstDot);
                 string name = typeName.Substring(0, last);
 
                 return Enum.TryParse(name, true, out eGmlType _) ||
@@ -787,13 +780,11 @@ namespace SolbeTec.Plugins.MiscPlugins.Feather.GUI.Gutter
                 if (ident is null) { throw new ArgumentNullException(nameof(ident)); }
                 
                 if (ident.StartsWith('#')) { return true; }
-                bool isKeyword = ident == "var" ||
+                return ident == "var" ||
                     ident == "globalvar" ||
                     ident == "function" ||
                     ident == "constructor" ||
                     ident == "static";
-                
-                return isKeyword;
             }
 
             public void Attach(GMLSpecConstant gmlConst)
@@ -815,9 +806,7 @@ namespace SolbeTec.Plugins.MiscPlugins.Feather.GUI.Gutter
             public void Attach(GMLSpecVariable gmlVar)
             {
                 if (this.IsDisabledByFeatureFlag(gmlVar)) { return; }
-                string desc = gmlVar.Description;
-                bool deprecated = gmlVar.Deprecated;
-                Attach(PrettyTypeName(gmlVar.Type), gmlVar.Name, desc, deprecated);
+                Attach(PrettyTypeName(gmlVar.Type), gmlVar.Name, gmlVar.Description, gmlVar.Deprecated);
             }
             
             public void Attach(GmlVariable gmlVar, string prefix)
@@ -926,12 +915,11 @@ namespace SolbeTec.Plugins.MiscPlugins.Feather.GUI.Gutter
                 int y = 0; 
                 foreach (FunctionParameter param in validFunctionParameters)
                 {
-                    Label t1, t2;
-                    t1 = GetCellLabel(this.grid[0, y], "feather_tooltip_metadata_key_mono");
-                    t2 = GetCellLabel(this.grid[1, y], "feather_tooltip_metadata_value_regular");
+                    Label nameLabel = GetCellLabel(this.grid[0, y], "feather_tooltip_metadata_key_mono");
+                    Label descriptionLabel = GetCellLabel(this.grid[1, y], "feather_tooltip_metadata_value_regular");
 
-                    t1.Caption = param.Name;
-                    t2.Caption = param.Description;
+                    nameLabel.Caption = param.Name;
+                    descriptionLabel.Caption = param.Description;
                     
                     ++y;
                 }
@@ -1499,13 +1487,13 @@ namespace SolbeTec.Plugins.MiscPlugins.Feather.GUI.Gutter
                     // keep their size.
                     if (width > IMAGE_MAX_SIZE || height > IMAGE_MAX_SIZE)
                     {
-                        float wScale = 250.0f / width;
-                        float hScale = 250.0f / height;
+                        float wScale = (float) IMAGE_MAX_SIZE / width;
+                        float hScale = (float) IMAGE_MAX_SIZE / height;
 
-                        float s = wScale < hScale ? wScale : hScale;
+                        float scale = wScale < hScale ? wScale : hScale;
 
-                        width = (int) (width * s);
-                        height = (int) (height * s);
+                        width = (int) (width * scale);
+                        height = (int) (height * scale);
                     }
 
                     previewImage.ImagePath = framePath;
@@ -2240,7 +2228,7 @@ namespace SolbeTec.Plugins.MiscPlugins.Feather.GUI.Gutter
                 bool multiline;
                 string[] written;
                 int charCount, charLimit;
-                StringBuilder local;
+                StringBuilder paramText;
                 
                 if (string.IsNullOrWhiteSpace(name))
                 {
@@ -2270,11 +2258,11 @@ namespace SolbeTec.Plugins.MiscPlugins.Feather.GUI.Gutter
                 written = new string[parameters.Count];
                 charCount = name?.Length ?? 0;
                 charLimit = 75;
-                local = new StringBuilder(128);
+                paramText = new StringBuilder(128);
                 
                 for (int i = 0; i < parameters.Count; ++i)
                 {
-                    local.Clear();
+                    paramText.Clear();
                     FunctionParameter param = parameters[i];
 
                     string paramName = param.Name;
@@ -2287,25 +2275,25 @@ namespace SolbeTec.Plugins.MiscPlugins.Feather.GUI.Gutter
                     
                     if (param.Optional)
                     {
-                        local.Append('[');
+                        paramText.Append('[');
                     }
                     
-                    local.Append(paramName);
-                    local.Append(": ");
-                    local.Append(string.Join(" OR ", param.Type.Types.Select(x => PrettyTypeName(x))));
+                    paramText.Append(paramName);
+                    paramText.Append(": ");
+                    paramText.Append(string.Join(" OR ", param.Type.Types.Select(x => PrettyTypeName(x))));
                     
                     if (!string.IsNullOrWhiteSpace(param.Default))
                     {
-                        local.Append(" = ");
-                        local.Append(param.Default);
+                        paramText.Append(" = ");
+                        paramText.Append(param.Default);
                     }
                     
                     if (param.Optional)
                     {
-                        local.Append(']');
+                        paramText.Append(']');
                     }
                     
-                    string elem = local.ToString();
+                    string elem = paramText.ToString();
                     // Once the name plus the parameters printed so far reach 75 characters, every
                     // parameter goes on its own line. For example, with a 10-character name, one
                     // parameter of 70 characters makes the next one switch to multiline. A
