@@ -588,10 +588,10 @@ public sealed partial class FeatherModule : IFeatherRuntime, IProvideIDE, IDispo
         var orderOfParses      = Project.Dependencies.ResolveDependencyOrderFor(context);
         // For DynamicParent contexts only the first 100 entries of the dependency order are
         // parsed, so one edit does not reparse a huge chain. All other types use the full order.
-        var orderOfParsesStart = context.Type == ContextType.DynamicParent ? 100 : int.MaxValue;
+        var orderOfParsesLimit = context.Type == ContextType.DynamicParent ? 100 : int.MaxValue;
 
         var parsedMainContext  = false;
-        for (var i = 0; i < orderOfParses.Count && i < orderOfParsesStart; ++i)
+        for (var i = 0; i < orderOfParses.Count && i < orderOfParsesLimit; ++i)
         {
             var provider = orderOfParses[i];
             provider.Parse(true);

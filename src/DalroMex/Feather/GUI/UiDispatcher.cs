@@ -59,11 +59,11 @@ namespace DalroMex.Feather.GUI
 
     private static void WindowManager_OnPreProcess(TimeSpan delta)
     {
-      UiDispatcher.DispatchDelegate result;
+      UiDispatcher.DispatchDelegate action;
       // Drains everything queued, including actions added while draining, before the frame goes
       // on.
-      while (UiDispatcher.Queue.TryDequeue(out result))
-        result();
+      while (UiDispatcher.Queue.TryDequeue(out action))
+        action();
     }
 
     public delegate void DispatchDelegate();
