@@ -224,7 +224,7 @@ namespace DalroMex.Feather.GUI.Gutter
 			if (this.currentView is null)
 				return;
 			
-			var editorPanel   = this.currentView.Viewer as TextEditorPanel;
+			var editorPanel = this.currentView.Viewer as TextEditorPanel;
 			
 			// there isn't a lot of way to generate complex structures without starting from an existing menu with children paths already associated with it
 			// so we need to keep track of all the children menu entries as well via this class
