@@ -85,7 +85,7 @@ namespace DalroMex.Feather.GUI.Windows
                     result.type = ResultType.function;
                     result.resource = resource;
                     result.name = resource.name;
-                    result.script = resource.adapter<GMScriptAdapter>().GetScriptPath(null);
+                    result.script = resource.adapter<GMScriptAdapter>().GetScriptPath(default);
                 }
                 else
                 {
